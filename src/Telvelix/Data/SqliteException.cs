@@ -1,0 +1,11 @@
+using Mono.Data.Sqlite;
+using System;
+using UnityEngine;
+
+namespace Telvelix.Data
+{
+    public class SqliteException : Exception
+    {
+        public SqliteException(string message) : base(message) { }
+    }
+}

@@ -1,0 +1,23 @@
+using LuaInterface;
+using UnityEngine;
+
+namespace Telvelix.Data
+{
+    public class TelvelixEntity
+    {
+        public TelvelixEntity()
+        {
+
+        }
+        void Start()
+        {
+            
+        }
+
+        void Update()
+        {
+
+        }
+
+    }
+}

@@ -1,6 +1,7 @@
 using Telvelix;
 using System;
 using UnityEngine.UI;
+using Telvelix.Extension;
 
 public class Achievement
 {

@@ -7,6 +7,8 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using Random = System.Random;
+using Range = Telvelix.Range;
+using Telvelix.Extension;
 
 public class Character : TelvelixCharacter
 {

@@ -1,10 +1,8 @@
 using UnityEngine;
 using Telvelix;
-using Telvelix.Pool;
 using Telvelix.Extension;
 using UnityEngine.UI;
 using Networking = UnityEngine.Networking;
-using Telvelix.Net;
 using System;
 
 /// <summary>

@@ -3,10 +3,7 @@ using Telvelix;
 using Telvelix.Dialog;
 using UnityEngine.UI;
 using Telvelix.Extension;
-using UnityEngine.Advertisements;
 using System.Collections.Generic;
-using Telvelix.Pool;
-using Telvelix.Net;
 using Networking = UnityEngine.Networking;
 using GoogleMobileAds.Api;
 using Telvelix.UI;
@@ -243,7 +240,7 @@ public class Game : TelvelixGame {
 	{
 		get
 		{
-			return TelvelixGame.MainCharacter as Character;
+			return base.MainCharacter as Character;
 		}
 	}
 	public int IndexOfCharacterClassById(int id)

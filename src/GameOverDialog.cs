@@ -3,7 +3,6 @@ using Telvelix;
 using Telvelix.Dialog;
 using Telvelix.UI;
 using Telvelix.Extension;
-using Telvelix.TimeExtension;
 using System;
 
 /// <summary>

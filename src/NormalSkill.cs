@@ -3,7 +3,6 @@ using UnityEngine.UI;
 
 using Telvelix;
 using Telvelix.Characters;
-using Telvelix.Generic;
 
 /// <summary>
 /// Basic punch: the hand slides to the arrow, hits the first other character on the way out, then
@@ -249,7 +248,7 @@ public class NormalSkill : TelvelixSkill
     {
         if (otherPlayer && otherPlayer != Character
             && State == TelvelixSkillState.Running
-            && starting && collision.State == Collision2DState.Enter)
+            && starting && collision.State == TelvelixColliderState.Enter)
         {
             starting = false;
             TelvelixComponent.SetActive(collider2D, false);

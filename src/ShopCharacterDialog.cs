@@ -5,7 +5,6 @@ using Telvelix.UI;
 using Telvelix.Extension;
 using UnityEngine.UI;
 using Networking = UnityEngine.Networking;
-using Telvelix.Net;
 
 /// <summary>
 /// Character shop that reuses its existing row objects, creates only the rows it lacks, and sizes

@@ -170,7 +170,7 @@ namespace Telvelix
             ReloadSecond = 10f;
         }
 
-        public abstract void Load(bool showAfterLoad);
+        public abstract void Load(bool showAfterLoad = false);
         public abstract void Show();
         public abstract void Close();
 

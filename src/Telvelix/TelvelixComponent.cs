@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Collections.Generic;
 using System;
 using UnityEngine.UI;
-using UnityEngine.Experimental.Director;
 using UnityEngine.SceneManagement;
 
 

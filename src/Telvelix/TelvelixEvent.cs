@@ -1,7 +1,6 @@
 using System.Xml.Serialization;
 using System;
 using UnityEngine.UI;
-using UnityEngine.Serialization;
 using UnityEngine;
 
 namespace Telvelix

@@ -1,4 +1,3 @@
-using Telvelix.Collections;
 using UnityEngine;
 
 namespace Telvelix.Characters

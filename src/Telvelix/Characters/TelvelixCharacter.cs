@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Telvelix.Collections;
 using UnityEngine;
 
 namespace Telvelix.Characters
@@ -427,7 +426,7 @@ namespace Telvelix.Characters
         protected override void OnCollision2D(Collision2DEventArgs collision)
         {
             // Only the first contact counts, so a skill that stays overlapping pushes once.
-            if (collision.State != CollisionState.OnCollisionEnter2D)
+            if (collision.State != TelvelixColliderState.Enter)
             {
                 return;
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Telvelix.Collections;
 using Telvelix.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -108,7 +107,7 @@ namespace Telvelix.Characters
                 OnStateChange(oldState, m_State, delta);
                 Character.onSkillStateChange(this, oldState, value, delta);
 
-                foreach (var ss in _StateChange)
+                foreach (OnTelvelixSkillStateChanged ss in _StateChange)
                 {
                     ss.Invoke(this, oldState, m_State, delta);
                 }

@@ -1,5 +1,4 @@
 using System;
-using Telvelix.Collections;
 using UnityEngine;
 
 namespace Telvelix.Characters

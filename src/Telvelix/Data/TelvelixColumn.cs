@@ -1,4 +1,3 @@
-using LuaInterface;
 
 namespace Telvelix.Data
 {

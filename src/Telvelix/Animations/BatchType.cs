@@ -1,0 +1,5 @@
+namespace Telvelix.Animations
+{
+    /// <summary> Cách chạy một nhóm animation </summary>
+    public enum BatchType { Batch, Sequence, Single }
+}

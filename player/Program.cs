@@ -43,6 +43,7 @@ public static class Program
             lines.CompleteAdding();
         }) { IsBackground = true }.Start();
 
+        Host.Step(FrameSeconds);
         Stopwatch clock = Stopwatch.StartNew();
         float frameClock = 0f;
         float busyUntil = 0f;
@@ -159,6 +160,7 @@ public static class Program
             else if (c is Text t && t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text)) Console.WriteLine("text " + path + " = " + t.text.Replace("\r\n", " | ").Replace("\n", " | "));
             else if (c is InputField f && f.isActiveAndEnabled) Console.WriteLine("input " + path + " = " + f.text);
             else if (c is Button b && b.isActiveAndEnabled) Console.WriteLine("button " + path + Sprite(b.GetComponent<Image>()));
+            else if (c is AudioSource a && a.isPlaying) Console.WriteLine("sound " + path + (a.mute ? " (muted)" : " playing"));
             else if (c is Image i && i.isActiveAndEnabled && !c.GetComponent<Button>() && i.sprite && !path.StartsWith("Canvas/Content")) Console.WriteLine("image " + path + Sprite(i));
         }
     }

@@ -143,8 +143,8 @@ public static class SceneBuilder
         load.enabled = false;
         game.dlgLoading = load;
 
-        ((TelvelixGame)game).MainCharacter = AddCharacter(game, "Main", false, Vector3.zero, false);
-        for (int i = 1; i <= botCount; i++) AddCharacter(game, "Bot" + i, true, Vector3.zero, false);
+        ((TelvelixGame)game).MainCharacter = AddCharacter(game, "Main", false, Vector3.zero);
+        for (int i = 1; i <= botCount; i++) AddCharacter(game, "Bot" + i, true, Vector3.zero);
 
         gameObject.SetActive(true);
         canvas.SetActive(true);

@@ -56,8 +56,8 @@ public class Achievement
             return;
         }
 
-        // Nothing is loaded until the stored object is handed to FromJSONObject.
         JSONObject jo = TelvelixPrefs.Default.GetJSONObject(PrefsName);
+        FromJSONObject(jo);
     }
 
     public virtual void FromJSONObject(JSONObject jo)

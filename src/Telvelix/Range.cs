@@ -142,7 +142,7 @@ namespace Telvelix{
 					value = m_Min;
 					hasChanged = true;
 				}else if(value>m_Max){
-					this.Out += m_Max - value;
+					this.Out += value - m_Max;
 					value = m_Max;
 					hasChanged = true;
 				}

@@ -1,0 +1,149 @@
+using System;
+using System.IO;
+using Telvelix;
+using Xunit;
+using Range = Telvelix.Range;
+
+/// <summary>
+/// Rules of the Telvelix framework that the game's saves, shop cards and stats rely on.
+/// </summary>
+public class FrameworkRulesTests
+{
+    [Fact]
+    public void ReaderAcceptsSingleQuotedKeysNestedObjectsAndNumbers()
+    {
+        var jo = new JSONReader()
+            .Update("{ 'hp': 120, \"pos\": { 'x': -2.5, 'y': 1e2 }, 'tags': ['a', 3], 'on': true }")
+            .final<JSONObject>();
+
+        Assert.Equal(120, jo.GetInt("hp"));
+        Assert.Equal(-2.5f, jo.GetJSONObject("pos").GetFloat("x"));
+        Assert.Equal(100f, jo.GetJSONObject("pos").GetFloat("y"));
+        Assert.Equal("a", jo.GetJSONArray("tags").GetString(0));
+        Assert.Equal(3, jo.GetJSONArray("tags").GetInt(1));
+        Assert.True(jo.GetBool("on"));
+    }
+
+    [Fact]
+    public void WrittenJsonReadsBackThroughReader()
+    {
+        var stats = new JSONObject().Put("level", 3).Put("speed", 2.5f);
+        var written = new JSONObject().Put("name", "hero").Put("stats", stats)
+            .Put("items", new JSONArray().Put(7).Put("sword")).Put("alive", false);
+
+        string text = written.ToString();
+        Assert.Contains("'name':'hero'", text);
+        var read = new JSONReader().Update(text).final<JSONObject>();
+
+        Assert.Equal("hero", read.GetString("name"));
+        Assert.Equal(3, read.GetJSONObject("stats").GetInt("level"));
+        Assert.Equal(2.5f, read.GetJSONObject("stats").GetFloat("speed"));
+        Assert.Equal(7, read.GetJSONArray("items").GetInt(0));
+        Assert.Equal("sword", read.GetJSONArray("items").GetString(1));
+        Assert.False(read.GetBool("alive", true));
+    }
+
+    [Fact]
+    public void PrefsSaveWritesJsonUnderPersistentDataPath()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "telvelix-prefs-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        UnityEngine.Application.persistentDataPath = dir;
+        try
+        {
+            string fileName = Guid.NewGuid().ToString("N") + ".pref";
+            var prefs = TelvelixPrefs.GetPrefs(fileName);
+            prefs.SetString("player", "hero");
+            prefs.SetInt("coins", 250);
+            prefs.SetFloat("volume", 0.75f);
+            prefs.SetBool("sound", true);
+            prefs.Save();
+
+            var saved = new JSONReader().Update(File.ReadAllText(Path.Combine(dir, fileName))).final<JSONObject>();
+            Assert.Equal("hero", saved.GetString("player"));
+            Assert.Equal(250, saved.GetInt("coins"));
+            Assert.Equal(0.75f, saved.GetFloat("volume"));
+            Assert.True(saved.GetBool("sound"));
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
+
+    [Fact]
+    public void RangeClampsToMinMaxAndAccumulatesOut()
+    {
+        var hp = new Range("hp", defaultValue: 50, min: 0, max: 100);
+
+        hp.Value = 130;                 // over the max: Out += value - Max (the exp carried to the next level)
+        Assert.Equal(100f, hp.Value);
+        Assert.Equal(30f, hp.Out);
+        hp.Value = -20;                 // under the min: Out += Min - value
+        Assert.Equal(0f, hp.Value);
+        Assert.Equal(50f, hp.Out);
+        hp.Value = 40;                  // in range: Out is kept
+        Assert.Equal(40f, hp.Value);
+        Assert.Equal(50f, hp.Out);
+
+        var gained = hp + 80;           // operators clamp a clone and leave the operand alone
+        Assert.Equal(100f, gained.Value);
+        Assert.Equal(70f, gained.Out);
+        Assert.Equal(40f, hp.Value);
+
+        hp.Reset();
+        Assert.Equal(50f, hp.Value);
+        Assert.Equal(0f, hp.Out);
+    }
+
+    [Fact]
+    public void MapKeepsEntriesInKeyOrderThroughAddLookupAndRemove()
+    {
+        var map = new TelvelixMap<string, int>();
+        map.Add("delta", 4).Add("alpha", 1).Add("echo", 5).Add("charlie", 3).Add("bravo", 2);
+        Assert.Equal(new[] { "alpha", "bravo", "charlie", "delta", "echo" }, map.Keys);
+        Assert.Equal(new[] { 1, 2, 3, 4, 5 }, map.Values);
+
+        map.Add("Charlie", 30);         // an equal key (ignoring case) replaces the value
+        Assert.Equal(5, map.Count);
+        Assert.Equal(30, map.GetValue("charlie"));
+        Assert.Equal(-1, map.GetValue("zulu", -1));
+
+        Assert.Equal(2, map.Remove("bravo"));
+        Assert.Equal(-1, map.Remove("bravo", -1));
+        Assert.Equal(new[] { "alpha", "charlie", "delta", "echo" }, map.Keys);
+        Assert.Equal(new[] { 1, 30, 4, 5 }, map.Values);
+    }
+
+    [Fact]
+    public void WordWrapCapitalisesEachWordForCardLabels()
+    {
+        // ShopCard shows the BuyType name through ToWordWrap; enum names come out unchanged.
+        foreach (string name in Enum.GetNames(typeof(BuyType)))
+            Assert.Equal(name, TelvelixEncoding.ToWordWrap(name));
+
+        Assert.Equal("Big Hand", TelvelixEncoding.ToWordWrap("big hand"));
+        Assert.Equal("Ab  Cd ", TelvelixEncoding.ToWordWrap("ab  cd "));
+        Assert.Equal("K", TelvelixEncoding.ToWordWrap("k"));
+        Assert.Equal(string.Empty, TelvelixEncoding.ToWordWrap(null));
+    }
+
+    [Theory]
+    [InlineData(0f, "00' 00 s")]
+    [InlineData(59.9f, "00' 59 s")]
+    [InlineData(65f, "01' 05 s")]
+    [InlineData(3723f, "01h 02' 03 s")]
+    [InlineData(36610f, "10h 10' 10 s")]
+    [InlineData(90061f, "01h 01' 01 s")]   // whole days are dropped
+    public void AchievementGameTimeUsesTimeString(float seconds, string expected)
+    {
+        Assert.Equal(expected, new Achievement { GameTime = seconds }.GameTimeString);
+    }
+
+    [Fact]
+    public void TimeStringDefaultsShowHoursOnlyWhenNonZero()
+    {
+        Assert.Equal("01 : 05 : 03", TelvelixEncoding.ToTimeString(new TimeSpan(1, 5, 3)));
+        Assert.Equal("05 : 03", TelvelixEncoding.ToTimeString(new TimeSpan(0, 5, 3)));
+    }
+}

@@ -19,12 +19,18 @@ public static class SceneBuilder
     /// </summary>
     public static Game Build(string serverHost = null, int botCount = 3)
     {
-        GameObject gameObject = new GameObject("Game");
-        gameObject.SetActive(false);
         GameObject canvas = UI("Canvas", null, Screen.width, Screen.height);
         canvas.SetActive(false);
+        // The arena. Its fighters come before the Game object, so they start first.
+        GameObject content = UI("Content", canvas.transform, 1600, 1200);
+        Character main = AddCharacter(content.transform, "Main", false, Vector3.zero);
+        for (int i = 1; i <= botCount; i++) AddCharacter(content.transform, "Bot" + i, true, Vector3.zero);
 
+        GameObject gameObject = new GameObject("Game");
+        gameObject.SetActive(false);
         Game game = gameObject.AddComponent<Game>();
+        ((TelvelixGame)game).MainCharacter = main;
+        game.Content = content;
         if (!string.IsNullOrEmpty(serverHost)) game.WebServer.Host = serverHost;
         game.CanvasScaler = canvas.AddComponent<CanvasScaler>();
         game.soundOnSprite = Blank("sound on");
@@ -51,10 +57,6 @@ public static class SceneBuilder
             Skill(5, SkillType.MoveSpeed, "Run", BuyType.Ads, 1, 2, 0, 5, 5, "Run x#value faster for #duration sec"),
             Skill(6, SkillType.SkillSpeed, "Fast hands", BuyType.Ads, 2, 2, 0, 5, 5, "Punch x#value faster for #duration sec"),
         };
-
-        // The arena.
-        GameObject content = UI("Content", canvas.transform, 1600, 1200);
-        game.Content = content;
 
         // Home.
         GameObject home = UI("Home", canvas.transform, Screen.width, Screen.height);
@@ -143,16 +145,18 @@ public static class SceneBuilder
         load.enabled = false;
         game.dlgLoading = load;
 
-        ((TelvelixGame)game).MainCharacter = AddCharacter(game, "Main", false, Vector3.zero);
-        for (int i = 1; i <= botCount; i++) AddCharacter(game, "Bot" + i, true, Vector3.zero);
-
         gameObject.SetActive(true);
         canvas.SetActive(true);
         return game;
     }
 
     /// <summary> A fighter under the arena: the objects and components Character looks up. </summary>
-    public static Character AddCharacter(Game game, string name, bool ai, Vector3 position, bool activate = true)
+    public static Character AddCharacter(Game game, string name, bool ai, Vector3 position)
+    {
+        return AddCharacter(game.Content.transform, name, ai, position);
+    }
+
+    static Character AddCharacter(Transform content, string name, bool ai, Vector3 position)
     {
         GameObject root = UI(name, null, 60, 60);
         root.SetActive(false);
@@ -184,9 +188,9 @@ public static class SceneBuilder
         c.DeathSound = Sound("Death", root.transform);
         if (ai) root.AddComponent<AICharacter>();
 
-        root.transform.SetParent(game.Content.transform);
+        root.transform.SetParent(content);
         root.transform.localPosition = position;
-        if (activate) root.SetActive(true);
+        root.SetActive(true);
         return c;
     }
 

@@ -539,6 +539,8 @@ namespace UnityEngine
             }
         }
 
+        // A listener on an Object inside the clone is rebound to its counterpart; one on a compiler
+        // closure is rebound to a shallow copy whose captured Objects inside the clone are remapped.
         private static Delegate RemapDelegate(Delegate d, Dictionary<Object, Object> map)
         {
             Object target = d.Target as Object;
@@ -546,6 +548,19 @@ namespace UnityEngine
             if (target is not null && map.TryGetValue(target, out mapped) && d.GetInvocationList().Length == 1)
             {
                 return Delegate.CreateDelegate(d.GetType(), mapped, d.Method);
+            }
+            if (d.Target is not null && target is null && d.GetInvocationList().Length == 1
+                && d.Target.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false))
+            {
+                object closure = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(d.Target, null);
+                foreach (FieldInfo f in closure.GetType().GetFields(AllInstance))
+                {
+                    if (f.GetValue(closure) is Object o && map.TryGetValue(o, out mapped))
+                    {
+                        f.SetValue(closure, mapped);
+                    }
+                }
+                return Delegate.CreateDelegate(d.GetType(), closure, d.Method);
             }
             return d;
         }

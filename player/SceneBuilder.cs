@@ -269,7 +269,7 @@ public static class SceneBuilder
         card.nameText = Label("Name", row.transform);
         card.buyButton = Btn("Buy", row.transform, null).GetComponent<Button>();
         card.buyText = Label("BuyText", row.transform);
-        card.descText = Label("Desc", row.transform);
+        card.descText = card.buyText; // one label: a locked card shows e.g. "Knockout 0/10" where EQUIPPED shows
         card.watchAdsInfo = Label("Progress", row.transform);
         card.watchAdsSprite = Blank("watch ad");
         card.equipSprite = Blank("equip");

@@ -76,12 +76,12 @@ namespace Telvelix.Dialog
 
         protected override void onStart()
         {
-            OnCreate();
+            if (!IsCreate) { OnCreate(); IsCreate = true; }
             base.onStart();
         }
         protected override void onEnable()
         {
-            OnCreate();
+            if (!IsCreate) { OnCreate(); IsCreate = true; }
             base.onEnable();
         }
 

@@ -43,7 +43,7 @@ namespace Telvelix.UI
 					float scale = x / y;
 					y = minRad / Mathf.Sqrt(scale * scale + 1);
 					if (value.y < 0) y = -y;
-					x = scale * y;
+					x = y == 0 ? (value.x < 0 ? -minRad : minRad) : scale * y;
 				}
 				Vector2 delta = new Vector3(x, y);
 				PointerImage.rectTransform.anchoredPosition = delta;

@@ -126,6 +126,10 @@ public static class SceneBuilder
         GameObject over = Dialog("GameOver", dialogs.transform, "Game over", null, "Close");
         game.dlgGameOver = over.AddComponent<GameOverDialog>();
         Btn("Watch", over.transform, game.dlgGameOver.WatchGameOverAds);
+        // GameOverDialog's empty OnCreate looks nothing up: the scene sets its content text and
+        // wires its Close button, as the inspector would.
+        game.dlgGameOver.ContentText = over.transform.GetChild(1).GetChild(0).GetComponent<Text>();
+        over.transform.GetChild(2).GetChild(0).GetComponent<Button>().onClick.AddListener(game.dlgGameOver.Close);
 
         GameObject quit = Dialog("Quit", dialogs.transform, "Quit", "OK", "Cancel");
         game.dlgQuitApp = quit.AddComponent<ModelDialog>();

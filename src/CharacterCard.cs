@@ -37,6 +37,7 @@ public class CharacterCard : ShopCard
 
 	protected override void onUpdate ()
 	{
+		base.onUpdate ();
 	}
 
 	public override bool IsSelected {

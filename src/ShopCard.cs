@@ -298,6 +298,11 @@ public class ShopInfo
 
     #region override
 
+    public override string ToString()
+    {
+        return Description;
+    }
+
     /// <summary>
     /// Missing keys keep the current values.
     /// </summary>

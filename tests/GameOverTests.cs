@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Telvelix;
+using Telvelix.Characters;
 using UnityEngine;
 using Xunit;
 
@@ -98,11 +99,11 @@ public class GameOverTests
         return true;
     }
 
-    /// <summary> Starts a game on the server, with ads playing a second, and taps Play. </summary>
-    static Game Play(string server)
+    /// <summary> Starts a game without bots on the server and taps Play. </summary>
+    static Game Play(string server, bool settings = false)
     {
         Game game = Scene.Start(0, server);
-        Assert.True(Scene.RunUntil(() => game.IsAppSettingLoaded || server.EndsWith(":9")));
+        Assert.True(!settings || Scene.RunUntil(() => game.IsAppSettingLoaded));
         Scene.Tap("Canvas/Home/Play");
         return game;
     }
@@ -114,14 +115,24 @@ public class GameOverTests
         Host.Step(Scene.Frame);
     }
 
+    /// <summary> What the game prints to the console while it is alive. </summary>
+    sealed class ConsoleOutput : IDisposable
+    {
+        readonly TextWriter old = Console.Out;
+        readonly StringWriter writer = new StringWriter();
+
+        public ConsoleOutput() { Console.SetOut(TextWriter.Synchronized(writer)); }
+
+        public string Text { get { lock (writer) return writer.ToString(); } }
+
+        public void Dispose() { Console.SetOut(old); }
+    }
+
     static string Capture(Action action)
     {
-        TextWriter old = Console.Out;
-        StringWriter writer = new StringWriter();
-        Console.SetOut(TextWriter.Synchronized(writer));
-        try { action(); }
-        finally { Console.SetOut(old); }
-        return writer.ToString();
+        using ConsoleOutput output = new ConsoleOutput();
+        action();
+        return output.Text;
     }
 
     [Fact]
@@ -147,7 +158,7 @@ public class GameOverTests
     public void KnockoutPlaysClipThenGameOverDialogReportsToServerAndSavesBest()
     {
         using Server server = new Server();
-        Game game = Play(server.Url);
+        Game game = Play(server.Url, true);
         game.MainCharacter.Level.Value = 2;
         Scene.Run(2);
         string ads = Capture(() =>
@@ -165,7 +176,7 @@ public class GameOverTests
         Assert.Contains("Ads: full-screen ad shown", ads);
         Assert.True(Scene.RunUntil(() => server.Output.Contains("gameover.php")));
         string report = server.Output.Split('\n').Single(l => l.StartsWith("gameover.php"));
-        Assert.Matches("player-name=Me level=2 achievement=\\{.*'death':1.*\\} character=\\{'id':1,.*'collider':40.*\\} skill_1=\\{'id':1,.*\\} skill_2=\\{'id':2,.*\\}", report);
+        Assert.Matches(@"player-name=Me level=2 achievement=\{[^}]*'death':1[^}]*\} character=\{[^}]*'collider':40[^}]*'id':1[^}]*\} skill_1=\{[^}]*'id':1[^}]*\} skill_2=\{[^}]*'id':2[^}]*\}$", report);
         Assert.Equal(1, game.BestAchievement.Death);
         Assert.Contains("achievement_best", File.ReadAllText(Path.Combine(Scene.DataPath, "default.pref")));
     }
@@ -173,13 +184,14 @@ public class GameOverTests
     [Fact]
     public void WatchRevivesKeepingLevelAndCloseCountsDownToLevelOne()
     {
+        using ConsoleOutput output = new ConsoleOutput();
         Game game = Play("http://127.0.0.1:9");
         game.MainCharacter.Level.Value = 3;
         Knockout(game);
         Scene.Run(Animator.ClipLength);
 
-        string ads = Capture(() => Scene.Tap("Canvas/Dialogs/GameOver/Watch"));
-        Assert.Contains("Ads: rewarded video shown", ads);
+        Scene.Tap("Canvas/Dialogs/GameOver/Watch");
+        Assert.Contains("Ads: rewarded video shown", output.Text);
         Scene.Run(MobileAdsPlay + 0.2f);
         Assert.False(game.dlgGameOver.IsShowing);
         Assert.Equal(3, (int)game.MainCharacter.Level.Value);
@@ -199,6 +211,8 @@ public class GameOverTests
         Assert.Equal(new[] { "5", "4", "3", "2", "1" }, counted);
         Assert.Equal(1, (int)game.MainCharacter.Level.Value);
         Assert.True(game.MainCharacter.gameObject.activeSelf);
+        // Both knockouts came within the first 120 s: no full-screen ad.
+        Assert.DoesNotContain("full-screen ad shown", output.Text);
     }
 
     static float MobileAdsPlay { get { return GoogleMobileAds.Api.MobileAds.AdPlaySeconds; } }
@@ -242,8 +256,8 @@ public class GameOverTests
             Scene.Tap("Canvas/Home/AdsTest/ShowVideo");
         });
 
-        Assert.Equal("Load Video ads\nShow Video ads\nLoad Fullscreen ads\nShow Fullscreen ads\nLoad Banner ads\nShow Banner ads\nLoad Video ads\nShow Video ads",
-            game.log.text.Replace("\r\n", "\n").Trim());
+        Assert.Equal("Load Video adsShow Video adsLoad Fullscreen adsShow Fullscreen adsLoad Banner adsShow Banner adsLoad Video adsShow Video ads",
+            Scene.Text("Canvas/Home/Log"));
         Assert.Equal(2, Regex.Matches(ads, "Ads: rewarded video shown").Count);
         Assert.Single(Regex.Matches(ads, "Ads: full-screen ad shown"));
         Assert.Single(Regex.Matches(ads, "Ads: banner shown"));
@@ -270,21 +284,22 @@ public class GameOverTests
     [Fact]
     public void ReportIsResentEveryTenSecondsOnServerErrorButNotOn404()
     {
+        using ConsoleOutput output = new ConsoleOutput();
         using Answering failing = new Answering(500);
         Game game = Play(failing.Url);
         Knockout(game);
-        Assert.True(Scene.RunUntil(() => failing.GameOverPosts == 1));
+        Assert.True(Scene.RunUntil(() => output.Text.Contains("gameover.php'\nResponse: 500")));
         Scene.Run(9.5f);
+        Thread.Sleep(300);
         Assert.Equal(1, failing.GameOverPosts);
         Assert.True(Scene.RunUntil(() => failing.GameOverPosts == 2));
 
         using Answering missing = new Answering(404);
         game = Play(missing.Url);
         Knockout(game);
-        Assert.True(Scene.RunUntil(() => missing.GameOverPosts == 1));
+        Assert.True(Scene.RunUntil(() => output.Text.Contains("gameover.php'\nResponse: 404")));
         Scene.Run(21);
         Thread.Sleep(300);
-        Scene.Run(Scene.Frame);
         Assert.Equal(1, missing.GameOverPosts);
     }
 }

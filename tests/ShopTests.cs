@@ -51,6 +51,11 @@ public class ShopTests
         Assert.True(cards[1].IsInfoShowing);
         Assert.False(cards[0].IsInfoShowing);
         Assert.Equal("Ninja", cards[1].infoTitleText.text);
+        Assert.Equal("Watch two videos to unlock the ninja.", cards[1].infoDescText.text);
+        Host.SetMouse(new Vector3(-10000, -10000), true);
+        Scene.Run(Scene.Frame);
+        Host.SetMouse(Vector3.zero, false);
+        Assert.False(cards[1].IsInfoShowing);
 
         WatchAd(cards[1]);
         Assert.Equal("1/2", cards[1].watchAdsInfo.text);

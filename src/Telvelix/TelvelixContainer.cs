@@ -294,7 +294,7 @@ public class TelvelixList<T> : IEnumerable {
 
             // After the loop, min >= max; key goes before max if it sorts earlier, otherwise after
             // it.
-            return new SearchResult(min + (b2 ? 0 : 1), false);
+            return new SearchResult(max + (b2 ? 0 : 1), false);
         }
         else if (IsUnique) {
             for (int i = 0; i < m_List.Count; i++) {

@@ -127,7 +127,7 @@ public class FightTests
         Assert.Equal(2, main.Achievement.Combo);
         Assert.Equal("3\r\nx2", game.playScore.text);
 
-        Punch();
+        Punch(); // a miss: nothing in reach
         Target(game, 50);
         Punch();
         Assert.Equal(0, main.comboChecker);
@@ -213,15 +213,13 @@ public class FightTests
         Character main = game.MainCharacter;
         Character chaser = Scene.Find("Canvas/Content/Bot1").GetComponent<Character>();
         Character walker = Scene.Find("Canvas/Content/Bot2").GetComponent<Character>();
-        // The chase count is static, as in a new process; a bot attacks at most every 2 s.
-        typeof(AICharacter).GetField("purseMainCount", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
-        Scene.Run(2);
-        chaser.transform.localPosition = new Vector3(0, 100);
+        // The chase count is static: zero, as in a new process. The chaser is put near the main
+        // character once its first second of cooldowns has passed.
         walker.transform.localPosition = new Vector3(600, 500);
-
         bool pursued = false;
-        for (float t = 0; t < 20 && main.Heart.Value == main.Heart.Max; t += Scene.Frame)
+        for (int frame = 0; frame < 660 && main.Heart.Value == main.Heart.Max; frame++)
         {
+            if (frame == 60) chaser.transform.localPosition = new Vector3(0, 100);
             Host.Step(Scene.Frame);
             pursued |= chaser.AI.State == AIState.Pursue && chaser.AI.TargetEnemy == main;
         }
@@ -236,7 +234,7 @@ public class FightTests
         Assert.False(chaser.gameObject.activeSelf);
         Scene.Run(chaser.deathDelaySecond - 0.2f);
         Assert.False(chaser.gameObject.activeSelf);
-        Scene.Run(0.4f);
+        for (int frame = 0; frame < 12 && !chaser.gameObject.activeSelf; frame++) Host.Step(Scene.Frame);
         Assert.True(chaser.gameObject.activeSelf);
         Assert.Equal(TelvelixCharacterState.Walking, chaser.State);
         Assert.Equal(chaser.Heart.Max, chaser.Heart.Value);
@@ -330,7 +328,9 @@ public class FightTests
         Assert.False(main.smileImage.gameObject.activeSelf);
 
         Image botSmile = Scene.Find("Canvas/Content/Bot1").GetComponent<Character>().smileImage;
-        for (float t = 0; t < 30 && !botSmile.gameObject.activeSelf; t += Scene.Frame) Host.Step(Scene.Frame);
+        float t = 0;
+        for (; t < 6 && botSmile.gameObject.activeSelf; t += Scene.Frame) Host.Step(Scene.Frame);
+        for (; t < 36 && !botSmile.gameObject.activeSelf; t += Scene.Frame) Host.Step(Scene.Frame);
         Assert.True(botSmile.gameObject.activeSelf);
         Assert.Contains(botSmile.sprite.name, new[] { "angry", "laugh", "smile" });
         float shown = 0;

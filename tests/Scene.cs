@@ -40,6 +40,7 @@ public static class Scene
             f.SetValue(null, ctor.Invoke(Array.ConvertAll(ctor.GetParameters(), p => p.DefaultValue)));
         }
         ((System.Collections.Generic.Queue<Action>)typeof(TelvelixApp).GetField("m_ExecuteCoroutineOnMainThread", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+        SetStatic(typeof(AICharacter), "purseMainCount", 0);
         TelvelixGame.Characters.Clear();
         Game.topListCharacter.Clear();
         TelvelixDialog.All.Clear();

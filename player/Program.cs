@@ -160,6 +160,12 @@ public static class Program
             else if (c is Text t && t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text)) Console.WriteLine("text " + path + " = " + t.text.Replace("\r\n", " | ").Replace("\n", " | "));
             else if (c is InputField f && f.isActiveAndEnabled) Console.WriteLine("input " + path + " = " + f.text);
             else if (c is Button b && b.isActiveAndEnabled) Console.WriteLine("button " + path + Sprite(b.GetComponent<Image>()));
+            else if (c is Character fighter && fighter.isActiveAndEnabled)
+            {
+                Vector3 p = fighter.transform.localPosition;
+                string smile = fighter.smileImage.gameObject.activeSelf && fighter.smileImage.sprite ? ", smile " + fighter.smileImage.sprite.name : string.Empty;
+                Console.WriteLine("fighter " + path + " at (" + p.x.ToString("0") + ", " + p.y.ToString("0") + "), health " + fighter.Heart.Value + "/" + fighter.Heart.Max + ", " + fighter.State + smile);
+            }
             else if (c is AudioSource a && a.isPlaying) Console.WriteLine("sound " + path + (a.mute ? " (muted)" : " playing"));
             else if (c is Image i && i.isActiveAndEnabled && !c.GetComponent<Button>() && i.sprite && !path.StartsWith("Canvas/Content")) Console.WriteLine("image " + path + Sprite(i));
         }

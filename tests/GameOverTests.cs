@@ -160,10 +160,9 @@ public class GameOverTests
         using Server server = new Server();
         Game game = Play(server.Url, true);
         game.MainCharacter.Level.Value = 2;
-        Scene.Run(2);
         string ads = Capture(() =>
         {
-            Scene.Run(120);
+            Scene.Run(122);   // past the 120 s between full-screen ads
             Knockout(game);
             Assert.True(game.MainCharacter.KnockoutAnimator.gameObject.activeSelf);
             Assert.False(game.dlgGameOver.IsShowing);
@@ -178,7 +177,7 @@ public class GameOverTests
         string report = server.Output.Split('\n').Single(l => l.StartsWith("gameover.php"));
         Assert.Matches(@"player-name=Me level=2 achievement=\{[^}]*'death':1[^}]*\} character=\{[^}]*'collider':40[^}]*'id':1[^}]*\} skill_1=\{[^}]*'id':1[^}]*\} skill_2=\{[^}]*'id':2[^}]*\}$", report);
         Assert.Equal(1, game.BestAchievement.Death);
-        Assert.Contains("achievement_best", File.ReadAllText(Path.Combine(Scene.DataPath, "default.pref")));
+        Assert.Matches("'achievement_best':\\{[^}]*'death':'?1", File.ReadAllText(Path.Combine(Scene.DataPath, "default.pref")));
     }
 
     [Fact]

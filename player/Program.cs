@@ -130,7 +130,7 @@ public static class Program
     }
 
     /// <summary> Finds an object by its path from a root, e.g. "Canvas/Home/Play". </summary>
-    static GameObject Find(string path)
+    public static GameObject Find(string path)
     {
         string[] parts = path.Split('/', 2);
         GameObject root = Host.Roots.FirstOrDefault(r => r && r.name == parts[0]);

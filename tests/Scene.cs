@@ -93,10 +93,7 @@ public static class Scene
 
     public static GameObject Find(string path)
     {
-        string[] parts = path.Split('/', 2);
-        foreach (GameObject root in Host.Roots)
-            if (root.name == parts[0]) return parts.Length == 1 ? root : TelvelixComponent.GetChild(root, parts[1]);
-        return null;
+        return Program.Find(path);
     }
 
     public static string Text(string path)

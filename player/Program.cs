@@ -21,7 +21,7 @@ public static class Program
     public static int Main(string[] args)
     {
         string server = null;
-        string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".punch-arena");
+        string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".arena-game");
         for (int i = 0; i + 1 < args.Length; i += 2)
         {
             if (args[i] == "--server") server = args[i + 1];
@@ -33,7 +33,7 @@ public static class Program
         Application.dataPath = AppContext.BaseDirectory;
 
         SceneBuilder.Build(server);
-        Console.WriteLine("Game started. Commands: tap PATH, type PATH TEXT, key NAME, hold AXIS VALUE SECONDS, wait SECONDS, show, quit");
+        Console.WriteLine("Game started. Commands: tap PATH, type PATH TEXT, key NAME, press X Y, hold AXIS VALUE SECONDS, wait SECONDS, show, quit");
 
         BlockingCollection<string> lines = new BlockingCollection<string>();
         new Thread(() =>
@@ -101,6 +101,19 @@ public static class Program
                     Host.KeyUp(key);
                     return 0;
                 }
+            case "press":
+                {
+                    string[] a = rest.Split(' ');
+                    if (a.Length != 2 || !float.TryParse(a[0], out float x) || !float.TryParse(a[1], out float y))
+                    {
+                        Console.WriteLine("usage: press X Y");
+                        return 0;
+                    }
+                    Host.SetMouse(new Vector3(x, y), true);
+                    Host.Step(FrameSeconds);
+                    Host.SetMouse(new Vector3(x, y), false);
+                    return 0;
+                }
             case "hold":
                 {
                     string[] a = rest.Split(' ');
@@ -129,18 +142,36 @@ public static class Program
         }
     }
 
-    /// <summary> Finds an object by its path from a root, e.g. "Canvas/Home/Play". </summary>
+    /// <summary>
+    /// Finds an object by its path from a root, e.g. "Canvas/Home/Play". Among siblings that share
+    /// a name, the first is NAME and the later ones NAME#2, NAME#3 and so on.
+    /// </summary>
     public static GameObject Find(string path)
     {
-        string[] parts = path.Split('/', 2);
-        GameObject root = Host.Roots.FirstOrDefault(r => r && r.name == parts[0]);
-        if (!root || parts.Length == 1) return root;
-        return TelvelixComponent.GetChild(root, parts[1]);
+        GameObject found = null;
+        foreach (string part in path.Split('/'))
+        {
+            int hash = part.LastIndexOf('#');
+            int nth = hash > 0 && int.TryParse(part.Substring(hash + 1), out int n) && n >= 2 ? n - 1 : 0;
+            string name = nth > 0 ? part.Substring(0, hash) : part;
+            found = Children(found).Where(g => g && g.name == name).Skip(nth).FirstOrDefault();
+            if (!found) return null;
+        }
+        return found;
+    }
+
+    /// <summary> The children of parent in order, or the roots for null. </summary>
+    static IEnumerable<GameObject> Children(GameObject parent)
+    {
+        if (!parent) return Host.Roots;
+        return Enumerable.Range(0, parent.transform.childCount).Select(i => parent.transform.GetChild(i).gameObject);
     }
 
     static string PathOf(Transform t)
     {
-        return t.parent ? PathOf(t.parent) + "/" + t.name : t.name;
+        GameObject parent = t.parent ? t.parent.gameObject : null;
+        int before = Children(parent).TakeWhile(g => g != t.gameObject).Count(g => g && g.name == t.name);
+        return (parent ? PathOf(t.parent) + "/" : string.Empty) + t.name + (before > 0 ? "#" + (before + 1) : string.Empty);
     }
 
     /// <summary> Prints the screen: layouts and dialogs, texts, fields, images and buttons. </summary>

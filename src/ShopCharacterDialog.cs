@@ -77,6 +77,7 @@ public class ShopCharacterDialog : TelvelixDialog
 	protected override void OnClose ()
 	{
 		Game.Instance.Pause ();
+		Game.Instance.BackgroundSound = Game.Instance.BkgHomeSound;
 		TelvelixComponent.SetActive(Game.Instance.homeLayout, true); 
 	}
 }

@@ -56,7 +56,7 @@ public class ComponentTests
     public void TelvelixTextShowsItsKeyFromLanguageAndScreenFilesAndKeepsTheChoice()
     {
         string resources = Host.ResourcesPath;
-        string data = Path.Combine(Path.GetTempPath(), "punch-tests", Guid.NewGuid().ToString("N"));
+        string data = Path.Combine(Path.GetTempPath(), "arena-game-tests", Guid.NewGuid().ToString("N"));
         Host.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Lang");
         try
         {
@@ -190,7 +190,7 @@ public class ComponentTests
     {
         Host.Reset();
         Text box = UI("Log", null, 300, 100).AddComponent<Text>();
-        string file = Path.Combine(Path.GetTempPath(), "punch-tests", Guid.NewGuid().ToString("N") + ".log");
+        string file = Path.Combine(Path.GetTempPath(), "arena-game-tests", Guid.NewGuid().ToString("N") + ".log");
         Directory.CreateDirectory(Path.GetDirectoryName(file));
         File.WriteAllText(file, "old;");
         TelvelixLog.textBox = box;

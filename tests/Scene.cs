@@ -21,7 +21,7 @@ public static class Scene
     /// <summary> A new game with a new, empty data folder. </summary>
     public static Game Start(int bots = 0, string server = "http://127.0.0.1:9")
     {
-        DataPath = Path.Combine(Path.GetTempPath(), "punch-tests", Guid.NewGuid().ToString("N"));
+        DataPath = Path.Combine(Path.GetTempPath(), "arena-game-tests", Guid.NewGuid().ToString("N"));
         return Restart(bots, server);
     }
 

@@ -45,6 +45,7 @@ public class ShopTests
         Assert.Equal("0/2", cards[1].watchAdsInfo.text);
         Assert.Equal("Knockout 0/10", cards[2].buyText.text);
         Assert.Equal("Combo 0/3", cards[3].buyText.text);
+        Assert.Same(cards[3], Scene.Find("Canvas/Dialogs/ShopCharacter/Content/Card(Clone)#3").GetComponent<CharacterCard>());
         Assert.False(cards[2].buyButton.gameObject.activeSelf);
 
         Tap(cards[1], "InfoButton");
@@ -52,7 +53,7 @@ public class ShopTests
         Assert.False(cards[0].IsInfoShowing);
         Assert.Equal("Ninja", cards[1].infoTitleText.text);
         Assert.Equal("Watch two videos to unlock the ninja.", cards[1].infoDescText.text);
-        Host.SetMouse(new Vector3(-10000, -10000), true);
+        Host.SetMouse(new Vector3(390, 230), true);   // the screen's top right corner
         Scene.Run(Scene.Frame);
         Host.SetMouse(Vector3.zero, false);
         Assert.False(cards[1].IsInfoShowing);
@@ -71,6 +72,9 @@ public class ShopTests
         Assert.True(cards[0].buyButton.gameObject.activeSelf);
         Assert.Equal("Ninja body", game.avatarBody.sprite.name);
         Assert.Equal("Ninja big hand", Sprite("Canvas/Action/Skill1/Image"));
+        Scene.Tap("Canvas/Dialogs/ShopCharacter/Close");
+        Assert.True(game.BkgHomeSound.isPlaying);
+        Assert.False(game.BkgShopSound.isPlaying);
 
         game = Scene.Restart();
         Assert.Equal("Ninja", game.MainCharacter.characterClass.Name);

@@ -209,7 +209,7 @@ namespace UnityEngine
 
         public static string bundleIdentifier
         {
-            get { return "com.example.punch"; }
+            get { return "com.example.arenagame"; }
         }
 
         public static string version

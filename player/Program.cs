@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Telvelix;
 using Telvelix.Dialog;
 using UnityEngine;
 using UnityEngine.UI;

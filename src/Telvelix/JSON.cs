@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using System.Runtime.Remoting;
 
@@ -40,22 +41,22 @@ namespace Telvelix
             Type type_obj = obj.GetType();
             if (type_obj.IsArray)
             {
-                object[] arr = obj as object[];
+                Array arr = obj as Array;
                 JSONArray ja = new JSONArray();
                 for (int i = 0; i < arr.Length; i++)
-                    ja.Put(arr[i]);
+                    ja.Put(arr.GetValue(i));
                 return ja as T;
             }
 
             IEnumerator ie = obj as IEnumerator;
-            if (ie == null && type_obj.IsAssignableFrom(typeof(IEnumerable)))
+            if (ie == null && typeof(IEnumerable).IsAssignableFrom(type_obj))
             {
                 ie = ((IEnumerable)obj).GetEnumerator();
             }
             if (ie != null)
             {
                 JSONArray ja = new JSONArray();
-                ie.Reset();
+                try { ie.Reset(); } catch (NotSupportedException) { } // an iterator block cannot restart
                 while (ie.MoveNext())
                     ja.Put(ie.Current);
                 return ja as T;
@@ -98,7 +99,8 @@ namespace Telvelix
             if (obj == null)
             {
                 if (json is JSONObject)
-                    obj = Activator.CreateInstance(Type.GetType((json as JSONObject).GetString("class-type", string.Empty)));
+                    // Only a type of the game's own assembly may be named.
+                    obj = Activator.CreateInstance(typeof(JSON).Assembly.GetType((json as JSONObject).GetString("class-type", string.Empty), true));
                 else
                     obj = new object[(json as JSONArray).Count];
             }
@@ -133,7 +135,11 @@ namespace Telvelix
                         name = string.IsNullOrEmpty(rsa.name) ? field.Name : rsa.name;
                     }
 
-                    field.SetValue(obj, jo.GetObject(name));
+                    object value = jo.GetObject(name);
+                    // A nested object becomes the field's class; parsed text holds numbers and bools as strings.
+                    if (value is JSON && !field.FieldType.IsInstanceOfType(value)) value = FromJSON((JSON)value, field.GetValue(obj));
+                    else if (value is string && field.FieldType.IsPrimitive) value = Convert.ChangeType(value, field.FieldType, CultureInfo.InvariantCulture);
+                    field.SetValue(obj, value);
                 }
                 return obj;
             }
@@ -142,7 +148,7 @@ namespace Telvelix
 
         protected string wrapString(string s)
         {
-            return "'" + s.Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n") + "'";
+            return "'" + s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n") + "'";
         }
        
     }
@@ -277,10 +283,10 @@ namespace Telvelix
                 return this;
             }
 
-            if (type_obj.IsArray)
+            if (obj is IEnumerable)
             {
                 JSONArray ja = new JSONArray();
-                object[] arr = (object[])obj;
+                IEnumerable arr = (IEnumerable)obj;
                 foreach (object o in arr)
                 {
                     ja.Put(o);
@@ -371,7 +377,7 @@ namespace Telvelix
                 return (float)v;
             try
             {
-                return float.Parse(v.ToString());
+                return float.Parse(v.ToString(), CultureInfo.InvariantCulture);
             }
             catch (Exception ex)
             {
@@ -387,7 +393,7 @@ namespace Telvelix
                 return (double)v;
             try
             {
-                return double.Parse(v.ToString());
+                return double.Parse(v.ToString(), CultureInfo.InvariantCulture);
             }
             catch (Exception ex)
             {
@@ -453,7 +459,7 @@ namespace Telvelix
                 }
                 else
                 {
-                    result += obj.ToString();
+                    result += Convert.ToString(obj, CultureInfo.InvariantCulture);
                 }
             }
             return "{" + result + indent + "}";

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Reflection;
 
 namespace Telvelix
@@ -87,8 +88,8 @@ namespace Telvelix
 		}
 		/// <summary>
 		/// Stores obj as a JSON-ready value: primitives and strings as they are, enums as
-		/// "TypeName.Member", arrays as a nested JSONArray, and class instances as a JSONObject of
-		/// their public instance fields.
+		/// "TypeName.Member", arrays and other collections as a nested JSONArray, and class instances
+		/// as a JSONObject of their public instance fields.
 		/// </summary>
 		public JSONArray Put(int name, object obj)
 		{
@@ -110,12 +111,10 @@ namespace Telvelix
 				Value.Insert(name, type.Name + "." + Enum.GetName(type, obj));
 				return this;
 			}
-			if (type.IsArray)
+			if (obj is IEnumerable)
 			{
 				JSONArray items = new JSONArray();
-				// This cast works only for arrays of reference types; an int[] throws
-				// InvalidCastException.
-				object[] objs = (object[])obj;
+				IEnumerable objs = (IEnumerable)obj;
 				foreach(object o in objs)
 				{
 					items.Put(o);
@@ -223,7 +222,7 @@ namespace Telvelix
 		{
 			object o = GetObject(index);
 			try {
-				return o == null ? def : o is float ? (float)o : float.Parse(o.ToString());
+				return o == null ? def : o is float ? (float)o : float.Parse(o.ToString(), CultureInfo.InvariantCulture);
 			} catch (Exception) {}
 			return def;
 		}
@@ -231,7 +230,7 @@ namespace Telvelix
 		{
 			object o = GetObject(index);
 			try {
-				return o == null ? def : o is double ? (double)o : double.Parse(o.ToString());
+				return o == null ? def : o is double ? (double)o : double.Parse(o.ToString(), CultureInfo.InvariantCulture);
 			} catch (Exception) {}
 			return def;
 		}
@@ -273,9 +272,8 @@ namespace Telvelix
 				} else if (item is JSON) {
 					content += (item as JSON).ToString(inner_indent);
 				} else {
-					// Numbers print through ToString, which follows the current culture and may
-					// use a decimal comma.
-					content += item.ToString();
+					// Numbers print in the invariant culture, with a decimal point.
+					content += Convert.ToString(item, CultureInfo.InvariantCulture);
 				}
 			}
 			return "[" + content + indent + "]";

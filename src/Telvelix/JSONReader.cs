@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 
 namespace Telvelix
 {
@@ -11,7 +12,7 @@ namespace Telvelix
 	public class JSONReader
 	{
 		private int pos = 0, lastPos = 0;
-		private bool isOwner = false;
+		private bool isOwner = false, isEndOfValue = false;
 		private List<object> jStack = new List<object>();
 		private List<string> jStackKey = new List<string>();
 		internal object jSON = null;
@@ -33,12 +34,18 @@ namespace Telvelix
 		public JSONReader Update(string json)
 		{
 			jStr += json;
+			if (isEndOfValue) { // the last text ended after a value
+				isEndOfValue = false;
+				skipEndOfValue();
+			}
 			
 			char c = skipSpace();
 			if (c == 0) // end of text
 				return this;
 			
-			if (c == '{' || c == '[')
+			if (jSON != null && !isOwner)
+				--pos; // resumes: the loop reads this character
+			else if (c == '{' || c == '[')
 			{
 				if (isOwner == false) {
 					OnOpenObject(c == '{');
@@ -64,11 +71,14 @@ namespace Telvelix
 						return this.OnEndOfFile<JSONReader>(this); 
 					if (IsCloseCurrentObject(c))
 					{
+						OnCloseCurrentObject();
 						skipEndOfValue();
 						continue;
 					}
 					if (c == '"' || c == '\'') {
 						jKey = readString(c);
+						if (jKey == null) // end of text inside the key
+							return this.OnEndOfFile<JSONReader>(this); 
 						errorIf(string.IsNullOrEmpty(jKey), "Key is null or not found");
 						c = skipSpace();
 						if (c == 0) // end of text
@@ -84,8 +94,9 @@ namespace Telvelix
 					return this.OnEndOfFile<JSONReader>(this); 
 				if (IsCloseCurrentObject(c))
 				{
-					// An empty slot such as "a:," or "[1,]" stores an empty string.
-					PutValue(string.Empty);
+					// An empty slot such as "a:}" stores an empty string; "[]" and "[1,]" add no item.
+					--pos;
+					if (jSON is JSONObject) PutValue(string.Empty); else skipEndOfValue();
 					continue;
 				}
 				if (c == ',') {
@@ -94,13 +105,19 @@ namespace Telvelix
 				}
 
 				if (c == '"' || c == '\'') {
-					PutValue(readString(c));
+					string text = readString(c);
+					if (text == null) // end of text inside the string
+						return this.OnEndOfFile<JSONReader>(this); 
+					PutValue(text);
 					continue;
 				}
 				if (IsNumber(c)) {
 					// Steps back so readNum sees the first character, including a sign.
 					--pos;
-					PutValue(readNum());
+					string num = readNum();
+					if (num == null) // end of text inside the number
+						return this.OnEndOfFile<JSONReader>(this); 
+					PutValue(num);
 					continue;
 				}
 				if (c == '[' || c == '{') {
@@ -110,9 +127,10 @@ namespace Telvelix
 				c = char.ToUpper(c);
 				if (c == 'N' || c == 'T' || c == 'F') {
 					--pos;
+					// Needs at least one character after the word; before it, waits for more text.
+					if ((pos + (c == 'F' ? 5 : 4)) >= jStr.Length)
+						return this.OnEndOfFile<JSONReader>(this); 
 					string text = string.Empty;
-					// Needs at least one character after the word, so a bare "true" at the very
-					// end of the text fails.
 					if ((pos + 4) < jStr.Length) 
 					{
 						text = jStr.Substring(pos, 4).ToLower();
@@ -138,8 +156,10 @@ namespace Telvelix
 			char c = skipSpace();
 			if (c == ',')
 				return;
-			if (c == '\0')
-				this.OnEndOfFile<bool>(false);
+			if (c == '\0') {
+				lastPos = pos; // the value is complete; the next Update goes on after it
+				isEndOfValue = this.OnEndOfFile<bool>(true);
+			}
 			else if (c == '}' || c == ']') {
 				if (IsCloseCurrentObject(c)) {
 					OnCloseCurrentObject();
@@ -152,6 +172,7 @@ namespace Telvelix
 			}
 		}
 		private T OnEndOfFile<T>(T result) {
+			pos = lastPos; // a value cut off by the end of the text is read again with the next text
 			return result;
 		}
 		/// <summary>
@@ -169,6 +190,9 @@ namespace Telvelix
 		public JSONReader reset() {
 			pos = lastPos = 0;
 			jSON = null;
+			jStack.Clear();
+			jStackKey.Clear();
+			isEndOfValue = false;
 			jKey = jStr = string.Empty;
 			return this;
 		}
@@ -179,13 +203,16 @@ namespace Telvelix
 			int cpos = pos;
 			for (; cpos < jStr.Length; ++cpos) {
 				char c = jStr[cpos];
-				// A quote preceded by a backslash does not end the string; the backslash stays in
-				// the returned text.
+				// A quote preceded by a backslash does not end the string; an escaped backslash
+				// escapes nothing.
 				if (c == '\0' || (c == sc && lc != '\\'))
 					break;
-				lc = c;
+				lc = (lc == '\\') ? ' ' : c;
 			}
-			string text = (cpos > pos) ? jStr.Substring(pos, cpos - pos) : string.Empty;
+			if (cpos >= jStr.Length) // end of text before the closing quote
+				return null;
+			// Undoes JSON.wrapString's escapes: \r, \n, and any other character after a backslash.
+			string text = (cpos > pos) ? Regex.Replace(jStr.Substring(pos, cpos - pos), @"\\(.)", m => m.Groups[1].Value == "r" ? "\r" : m.Groups[1].Value == "n" ? "\n" : m.Groups[1].Value, RegexOptions.Singleline) : string.Empty;
 			// Skips past the closing quote.
 			pos = cpos + 1;
 			return text;
@@ -205,6 +232,8 @@ namespace Telvelix
 					break;
 				}
 			}
+			if (cpos >= jStr.Length) // end of text: the number may go on in the next text
+				return null;
 			string text = (cpos > pos) ? jStr.Substring(pos, cpos - pos) : string.Empty;
 			pos = cpos;
 			return text;

@@ -155,14 +155,15 @@ public static class TelvelixEncoding {
             start = index2 + lineSeparator.Length;
             // Reverses the lineSeparator escaping done by EncodeKeyValue.
             if (fce) value = value.Replace(fixLineSeparator, lineSeparator);
-            if (!String.IsNullOrEmpty(key)) list.Add(new KeyValue<string,string>(key, encodeUrl ? TelvelixEncoding.DecodeUrl(value).Trim() : value));
+            if (!String.IsNullOrEmpty(key)) list.Add(new KeyValue<string,string>(encodeUrl ? TelvelixEncoding.DecodeUrl(key) : key, encodeUrl ? TelvelixEncoding.DecodeUrl(value).Trim() : value));
         }
         return list;
     }
 
     /// <summary>
     /// Letters, digits, '.', '-' and '_' pass through; any other char becomes '%' plus its code in
-    /// uppercase hex with no padding. Example: ' ' becomes "%20", '\n' becomes "%A".
+    /// two uppercase hex digits, or "%u" plus four digits above FF. Example: ' ' becomes "%20",
+    /// '\n' becomes "%0A", '€' becomes "%u20AC".
     /// </summary>
     public static String EncodeUrl(String s) {
         String result = String.Empty;
@@ -172,7 +173,7 @@ public static class TelvelixEncoding {
                 result += c;
             }
             else {
-                result += "%" + String.Format("{0:X}", System.Convert.ToInt32(c));
+                result += c > 0xFF ? "%u" + String.Format("{0:X4}", System.Convert.ToInt32(c)) : "%" + String.Format("{0:X2}", System.Convert.ToInt32(c));
             }
         }
         return result;
@@ -194,7 +195,8 @@ public static class TelvelixEncoding {
     }
 
     /// <summary>
-    /// Each "%XY" is read as exactly two hex digits and converted to one char.
+    /// Each "%XY" is read as exactly two hex digits, and each "%uWXYZ" as four, and converted to
+    /// one char; a '%' without them stays as it is.
     /// </summary>
     public static String DecodeUrl(String s) {
         String r = String.Empty;
@@ -202,10 +204,16 @@ public static class TelvelixEncoding {
         while (true) {
             int s_i = index;
             index = s.IndexOf('%', index);
-            if (index >= 0 && index + 1 < s.Length) {
+            bool wide = index >= 0 && index + 1 < s.Length && s[index + 1] == 'u';
+            int first = index + (wide ? 2 : 1), end = first + (wide ? 4 : 2), code;
+            if (index >= 0 && end <= s.Length && Int32.TryParse(s.Substring(first, end - first), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out code)) {
                 if (s_i < index) r += s.Substring(s_i, index - s_i);
-                r += Char.ConvertFromUtf32(System.Convert.ToInt32(s.Substring(index + 1, 2), 16));
-                index += 3;
+                r += (char)code;
+                index = end;
+            }
+            else if (index >= 0) {
+                r += s.Substring(s_i, index + 1 - s_i);
+                ++index;
             }
             else {
                 r += s.Substring(s_i);
@@ -302,7 +310,7 @@ public static class TelvelixEncoding {
 
     /// <summary>
     /// Consumes number characters from startIndex and leaves startIndex after them. A '.', 'e' or
-    /// 'E' gives a double; otherwise up to 19 characters without a leading '-' give a long, and all
+    /// 'E' gives a double; otherwise up to 18 characters without a leading '-' give a long, and all
     /// others go through Decimal.Parse.
     /// </summary>
     public static System.Object NumberOf(String str, ref int startIndex) {
@@ -323,7 +331,7 @@ public static class TelvelixEncoding {
             return Double.Parse(s, System.Globalization.NumberFormatInfo.InvariantInfo);
         }
         else {
-            if (startIndex - index < 20 && str[index] != '-') {
+            if (startIndex - index < 19 && str[index] != '-') {
                 return LongOf(str, index, startIndex - index);
             }
             else {
@@ -338,8 +346,9 @@ public static class TelvelixEncoding {
     /// zero-padded.
     /// </summary>
     public static String ToMD5(String str) {
-        MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
-        var data = md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(str));
+        byte[] data;
+        using (MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider())
+            data = md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(str));
         str = String.Empty;
         foreach (byte b in data) {
             if (b < 16) {

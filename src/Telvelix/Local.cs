@@ -50,8 +50,8 @@ namespace Telvelix
 		public static readonly Local Turkish = new Local(SystemLanguage.Turkish, "tr", "Turkish");
 		public static readonly Local Ukrainian = new Local(SystemLanguage.Ukrainian, "uk", "Ukrainian");
 		public static readonly Local Vietnamese = new Local(SystemLanguage.Vietnamese, "vi", "Vietnamese");
-		public static readonly Local ChineseSimplified = new Local(SystemLanguage.ChineseSimplified, "af", "Chinese Simplified");
-		public static readonly Local ChineseTraditional = new Local(SystemLanguage.ChineseTraditional, "af", "Chinese Traditional");
+		public static readonly Local ChineseSimplified = new Local(SystemLanguage.ChineseSimplified, "zh", "Chinese Simplified") { CountryCode = "CN" };
+		public static readonly Local ChineseTraditional = new Local(SystemLanguage.ChineseTraditional, "zh", "Chinese Traditional") { CountryCode = "TW" };
 		/// <summary>
 		/// Fallback returned by From(SystemLanguage) when nothing matches. Its empty LanguageCode
 		/// makes ToString print only "(Unknown)".
@@ -159,7 +159,7 @@ namespace Telvelix
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return StringComparer.OrdinalIgnoreCase.GetHashCode(this.LanguageCode);
 		}
 
 		/// <summary>

@@ -32,7 +32,7 @@ namespace Telvelix.Data
         /** just for prepare SQL value */
         public string StringOfValue()
         {
-            return this.Value != null ? this.Value.ToString() : string.Empty;
+            return this.Value != null ? System.Convert.ToString(this.Value, System.Globalization.CultureInfo.InvariantCulture) : string.Empty;
         }
     }
 
@@ -63,7 +63,7 @@ namespace Telvelix.Data
 
         public override string ToSql(string glue)
         {
-            return this.Key + glue + this.Value.ToString();
+            return this.Key + glue + System.Convert.ToString(this.Value, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 

@@ -1,6 +1,10 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Telvelix;
+using Telvelix.Data;
 using Xunit;
 using Range = Telvelix.Range;
 
@@ -22,6 +26,37 @@ public class FrameworkRulesTests
         Assert.Equal("a", jo.GetJSONArray("tags").GetString(0));
         Assert.Equal(3, jo.GetJSONArray("tags").GetInt(1));
         Assert.True(jo.GetBool("on"));
+
+        // Empty objects and arrays close where they end; a trailing comma adds no item.
+        jo = new JSONObject("{ 'pos': {}, 'tags': [], 'ids': [1,], 'path': 'C:\\\\', 'hp': 7 }");
+        Assert.Equal(0, jo.GetJSONObject("pos").Count);
+        Assert.Equal(0, jo.GetJSONArray("tags").Count);
+        Assert.Equal(1, jo.GetJSONArray("ids").Count);
+        Assert.Equal("C:\\", jo.GetString("path"));
+        Assert.Equal(7, jo.GetInt("hp"));
+
+        // A document may arrive in pieces, cut anywhere.
+        jo = new JSONReader().Update("{'name':'he").Update("ro'").Update(", 'hp':1").Update("2,'on':tr").Update("ue}").final<JSONObject>();
+        Assert.Equal("hero", jo.GetString("name"));
+        Assert.Equal(12, jo.GetInt("hp"));
+        Assert.True(jo.GetBool("on"));
+
+        // reset after an error starts clean.
+        var reader = new JSONReader();
+        Assert.ThrowsAny<Exception>(() => reader.Update("{'a':{'b':?}}"));
+        Assert.Equal(1, reader.reset().Update("{'c':1}").final<JSONObject>().GetInt("c"));
+    }
+
+    public class Saved
+    {
+        public Achievement best;
+        public int level;
+    }
+
+    static IEnumerator Counted()
+    {
+        yield return 1;
+        yield return 2;
     }
 
     [Fact]
@@ -29,7 +64,8 @@ public class FrameworkRulesTests
     {
         var stats = new JSONObject().Put("level", 3).Put("speed", 2.5f);
         var written = new JSONObject().Put("name", "hero").Put("stats", stats)
-            .Put("items", new JSONArray().Put(7).Put("sword")).Put("alive", false);
+            .Put("items", new JSONArray().Put(7).Put("sword").Put(new[] { 8, 9 })).Put("alive", false)
+            .Put("note", "it's C:\\dir\\").Put("ids", new[] { 4, 5 }).Put("list", new List<int> { 6 });
 
         string text = written.ToString();
         Assert.Contains("'name':'hero'", text);
@@ -41,6 +77,60 @@ public class FrameworkRulesTests
         Assert.Equal(7, read.GetJSONArray("items").GetInt(0));
         Assert.Equal("sword", read.GetJSONArray("items").GetString(1));
         Assert.False(read.GetBool("alive", true));
+        Assert.Equal(9, read.GetJSONArray("items").GetJSONArray(2).GetInt(1));
+        Assert.Equal("it's C:\\dir\\", read.GetString("note"));
+        Assert.Equal(5, read.GetJSONArray("ids").GetInt(1));
+        Assert.Equal(6, read.GetJSONArray("list").GetInt(0));
+
+        Assert.Equal(2, JSON.ToJSON<JSONArray>(new[] { 1, 2 }).Count);
+        Assert.Equal(2, JSON.ToJSON<JSONArray>(new List<int> { 1, 2 }).Count);
+        Assert.Equal(2, JSON.ToJSON<JSONArray>(Counted()).Count);
+
+        // FromJSON rebuilds nested game objects from saved text, and names only the game's own types.
+        text = JSON.ToJSON<JSONObject>(new Saved { best = new Achievement { Combo = 4, GameTime = 2.5f }, level = 3 }).ToString();
+        var saved = (Saved)JSON.FromJSON(new JSONObject(text), new Saved());
+        Assert.Equal(3, saved.level);
+        Assert.Equal(4, saved.best.Combo);
+        Assert.Equal(2.5f, saved.best.GameTime);
+        Assert.ThrowsAny<Exception>(() => JSON.FromJSON(new JSONObject().Put("class-type", "System.Text.StringBuilder")));
+    }
+
+    [Fact]
+    public void NumbersKeepADecimalPointUnderADecimalCommaCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+        try
+        {
+            string text = new JSONObject().Put("speed", 2.5f).Put("rates", new JSONArray().Put(0.25).Put(1)).ToString();
+            var read = new JSONObject(text);
+            Assert.Equal(2.5f, read.GetFloat("speed"));
+            Assert.Equal(0.25, read.GetJSONArray("rates").GetDouble(0));
+            Assert.Equal(1, read.GetJSONArray("rates").GetInt(1));
+
+            var column = new TelvelixFloatColumn("Speed") { Value = 2.5f };
+            Assert.Equal("speed = 2.5", column.ToSql(" = "));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    [Fact]
+    public void UrlEncodingReadsBackEveryCharacter()
+    {
+        string text = "line\n€ & 100%";
+        Assert.Equal(text, TelvelixEncoding.DecodeUrl(TelvelixEncoding.EncodeUrl(text)));
+        Assert.Equal("50% off!", TelvelixEncoding.DecodeUrl("50% off%21"));
+        Assert.Equal("a%4", TelvelixEncoding.DecodeUrl("a%4"));
+    }
+
+    [Fact]
+    public void ChineseLocalsHaveTheirOwnCodes()
+    {
+        Assert.Equal("zh_CN", Local.ChineseSimplified.FullCode);
+        Assert.NotEqual(Local.Afrikaans, Local.ChineseSimplified);
     }
 
     [Fact]

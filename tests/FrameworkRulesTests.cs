@@ -74,7 +74,8 @@ public class FrameworkRulesTests
     [Fact]
     public void RangeClampsToMinMaxAndAccumulatesOut()
     {
-        var hp = new Range("hp", defaultValue: 50, min: 0, max: 100);
+        int changes = 0;
+        var hp = new Range("hp", defaultValue: 50, min: 0, max: 100, onChanged: (r, o, n) => changes++);
 
         hp.Value = 130;                 // over the max: Out += value - Max (the exp carried to the next level)
         Assert.Equal(100f, hp.Value);
@@ -85,6 +86,8 @@ public class FrameworkRulesTests
         hp.Value = 40;                  // in range: Out is kept
         Assert.Equal(40f, hp.Value);
         Assert.Equal(50f, hp.Out);
+        hp.Value = 40;                  // OnChanged runs for each new value only
+        Assert.Equal(3, changes);
 
         var gained = hp + 80;           // operators clamp a clone and leave the operand alone
         Assert.Equal(100f, gained.Value);
@@ -113,6 +116,29 @@ public class FrameworkRulesTests
         Assert.Equal(-1, map.Remove("bravo", -1));
         Assert.Equal(new[] { "alpha", "charlie", "delta", "echo" }, map.Keys);
         Assert.Equal(new[] { 1, 30, 4, 5 }, map.Values);
+
+        var ids = new TelvelixMap<int, string>();   // numbers in number order; a key between the 2nd and 3rd of four
+        ids.Add(1, "a").Add(2, "b").Add(9, "d").Add(10, "e").Add(5, "c");
+        Assert.Equal(new[] { 1, 2, 5, 9, 10 }, ids.Keys);
+        ids.Add(0, "z").Remove(0);      // key 0 (the default int) leaves with its value
+        Assert.Equal(new[] { 1, 2, 5, 9, 10 }, ids.Keys);
+        Assert.Equal("c", ids.GetValue(5));
+
+        int calls = 0;                  // a removed delegate is no longer invoked
+        Action first = () => calls += 1, second = () => calls += 10;
+        var delegates = new DelegateCollection();
+        delegates.Add(first);
+        delegates.Add(second);
+        delegates.Remove(first);
+        delegates.Invoke();
+        Assert.Equal(10, calls);
+    }
+
+    [Fact]
+    public void AngleRadOnTheYAxisIsAQuarterTurn()
+    {
+        Assert.Equal(Math.PI / 2, TelvelixMath.AngleRad(0, 3), 5);
+        Assert.Equal(-Math.PI / 2, TelvelixMath.AngleRad(0, -3), 5);
     }
 
     [Fact]

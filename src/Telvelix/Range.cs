@@ -134,7 +134,7 @@ namespace Telvelix{
 			get{
 				return m_Value;
 			}
-			// Values are clamped to [Min,Max]; nothing here raises OnChanged.
+			// Values are clamped to [Min,Max]; a new value raises OnChanged.
 			set{
 				float old = value;
 				if(value<m_Min){
@@ -149,7 +149,7 @@ namespace Telvelix{
 				if(m_Value!=value){
 					float o = m_Value;
 					m_Value = value;
-					hasChanged = true;
+					_onChanged(o);
 				}
 			}
 		}

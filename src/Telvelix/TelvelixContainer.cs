@@ -124,13 +124,13 @@ public class TelvelixComparer<T> : IComparer<T> {
     private static TelvelixComparer<T> m_Default = new TelvelixComparer<T>();
 
     /// <summary>
-    /// Each flag is true only when T is the same type as, or a base of, the probed type; for
-    /// example, T == object sets both.
+    /// Comparable value types (int, float, ...) compare by value and Unity objects by name; other
+    /// types, strings among them, by their text ignoring case.
     /// </summary>
     public TelvelixComparer() {
         var t = typeof(T);
-        IsComparable = t.IsAssignableFrom(typeof(IComparable));
-        IsUnityObject = t.IsAssignableFrom(typeof(UnityEngine.Object));
+        IsComparable = t.IsValueType && typeof(IComparable).IsAssignableFrom(t);
+        IsUnityObject = typeof(UnityEngine.Object).IsAssignableFrom(t);
     }
 
     public static TelvelixComparer<T> Default { get { return m_Default; } }
@@ -231,7 +231,7 @@ public class TelvelixList<T> : IEnumerable {
     /// <summary>
     /// On a sorted list, Index is an existing match or the position where key should be inserted.
     /// On a unique but unsorted list, it is a linear scan with Count as the miss position.
-    /// Otherwise it always returns (Count, false), so IndexOf and Contains never find anything.
+    /// Otherwise the item itself (Equals) is looked for, with Count as the miss position.
     /// </summary>
     public SearchResult BinarySearch(T key) {
         if (IsEmpty) {
@@ -304,7 +304,8 @@ public class TelvelixList<T> : IEnumerable {
             }
             return new SearchResult(Count, false);
         }
-        return new SearchResult(Count, false);
+        int found = m_List.IndexOf(key);
+        return new SearchResult(found < 0 ? Count : found, found >= 0);
     }
 
     public int IndexOf(T value) {
@@ -375,7 +376,8 @@ public class TelvelixList<T> : IEnumerable {
     }
 
     /// <summary>
-    /// Works only where BinarySearch can find items, which means sorted or unique lists.
+    /// Finds the item as BinarySearch does: by the comparer in sorted or unique lists, by Equals
+    /// in plain ones.
     /// </summary>
     public int Remove(T key) {
         int index = IndexOf(key);
@@ -389,12 +391,11 @@ public class TelvelixList<T> : IEnumerable {
     }
 
     /// <summary>
-    /// Removal is skipped when the item is null or equal to def, so a stored item equal to def can
-    /// never be removed this way.
+    /// An index out of range removes nothing and returns def.
     /// </summary>
     public T RemoveAt(int index, T def = default(T)) {
         T obj = this[index, def];
-        if (obj != null && !obj.Equals(def)) {
+        if (index >= 0 && index < Count) {
             m_List.RemoveAt(index);
             return obj;
         }

@@ -216,7 +216,7 @@ namespace Telvelix{
 				if(y==0){
 					return 0;
 				}else{
-					return (y > 0 ? Mathf.PI: 270);
+					return (y > 0 ? Mathf.PI / 2 : -Mathf.PI / 2);
 				}
 			}
 			//求出的弧度
@@ -260,10 +260,10 @@ namespace Telvelix{
 			if(maxAngle==0){
 				return Quaternion.Euler(xDeg, yDeg,zDeg);
 			}
-			// The fallbacks are quaternion components, not Euler angles.
-			xDeg = FixNaN (xDeg, current.x);	//由于外部可能会传入NAN
-			yDeg = FixNaN (yDeg, current.y);	//由于外部可能会传入NAN
-			zDeg = FixNaN (zDeg, current.z);	//由于外部可能会传入NAN
+			// A NaN angle keeps the current Euler angle.
+			xDeg = FixNaN (xDeg, current.eulerAngles.x);	//由于外部可能会传入NAN
+			yDeg = FixNaN (yDeg, current.eulerAngles.y);	//由于外部可能会传入NAN
+			zDeg = FixNaN (zDeg, current.eulerAngles.z);	//由于外部可能会传入NAN
 
 			return Quaternion.RotateTowards (current, Quaternion.Euler(xDeg, yDeg,zDeg), maxAngle);
 		}

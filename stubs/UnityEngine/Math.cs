@@ -308,7 +308,7 @@ namespace UnityEngine
             return new Vector3(v.x + 2f * (q.w * cx + ccx), v.y + 2f * (q.w * cy + ccy), v.z + 2f * (q.w * cz + ccz));
         }
 
-        internal Vector3 eulerAngles
+        public Vector3 eulerAngles
         {
             get
             {

@@ -54,7 +54,7 @@ public class FightTests
     {
         Game game = Play();
         Character main = game.MainCharacter;
-        Image hand = main.RightHandImage;
+        Image hand = main.LeftHandImage;    // the hand shown at rest
         float reachY = 0;
         Scene.Key(KeyCode.Space);
         for (int i = 0; i < 15; i++)
@@ -63,7 +63,7 @@ public class FightTests
             Host.Step(Scene.Frame);
         }
         Assert.Equal(main.ArrowImage.transform.localPosition.y, reachY, 2);
-        Assert.Equal(main.characterClass.HandRightPositon, hand.transform.localPosition);
+        Assert.Equal(main.characterClass.HandLeftPositon, hand.transform.localPosition);
 
         Character target = Target(game, 100);
         Hit();
@@ -202,6 +202,18 @@ public class FightTests
         Assert.Equal(" 6. Me", RichTextPlain(names[4]));
         Assert.Contains("#00FF00", names[4]);
         Assert.Equal("", names[5]);
+    }
+
+    [Fact]
+    public void AFighterThatLeavesTheArenaFreesNoIdOfAnother()
+    {
+        Game game = Play();
+        Character first = Target(game, 100), second = Target(game, 100, 120);
+        UnityEngine.Object.Destroy(first.gameObject);
+        Host.Step(Scene.Frame);
+        Character third = Target(game, 100, -60);
+        Assert.NotEqual(second.Id, third.Id);
+        Assert.Same(second, TelvelixGame.Characters.GetValue(second.Id));
     }
 
     // Job 4.

@@ -222,7 +222,7 @@ namespace Telvelix.Characters
                     sks = GetComponentsInChildren<TelvelixSkill>(true);
                     foreach (var sk in sks)
                     {
-                        Skills.Add(sk);
+                        if (sk.gameObject != gameObject) Skills.Add(sk);
                     }
                 }
                 return m_Skills;
@@ -364,8 +364,9 @@ namespace Telvelix.Characters
         protected override void onStart()
         {
             base.onStart();
-            // Id is the registry size before insertion, so the first character gets 0.
-            Id = TelvelixGame.Characters.Count;
+            // Id is one past the largest Id in the registry (its keys are sorted), so the first
+            // character gets 0 and a removed character's place never gives a living one's Id.
+            Id = TelvelixGame.Characters.GetKeyAt(TelvelixGame.Characters.Count - 1, -1) + 1;
             telvelixTransform.OnMoving += OnMoving;
             telvelixTransform.OnRotating += OnRotating;
             TelvelixGame.Characters.Add(Id, this);

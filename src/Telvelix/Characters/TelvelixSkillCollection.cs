@@ -43,11 +43,11 @@ namespace Telvelix.Characters
         protected TelvelixSkill _GetSkillReady(bool peek)
         {
             // A skill held by an earlier peek is returned first while it is still ready and
-            // active. Any call clears the hold.
+            // active. A peek keeps the hold; a get clears it.
             if (_tmpSkill && _tmpSkill.State == TelvelixSkillState.Ready && _tmpSkill.isActiveAndEnabled)
             {
                 var temp = _tmpSkill;
-                _tmpSkill = null;
+                if (!peek) _tmpSkill = null;
                 return temp;
             }
             else

@@ -141,13 +141,13 @@ public class ComponentTests
     }
 
     [Fact]
-    public void ModelDialogButtonsCloseItAndRaiseOnButtonClickAndLoadDialogProgressAddsToTheBar()
+    public void ModelDialogButtonsCloseItAndRaiseOnButtonClickAndLoadDialogProgressSetsTheBar()
     {
         Game game = Scene.Start();
         LoadDialog loading = (LoadDialog)game.dlgLoading;
         loading.Progress = 0.25f;
         loading.Progress = 0.5f;
-        Assert.Equal(0.75f, loading.LoadingBar.fillAmount);
+        Assert.Equal(0.5f, loading.LoadingBar.fillAmount);
 
         GameObject go = UI("Alert", Scene.Find("Canvas/Dialogs").transform, 400, 300);
         go.SetActive(false);
@@ -183,6 +183,62 @@ public class ComponentTests
             Assert.False(dialog.IsShowing);
             Assert.Equal(new[] { button }, clicked);
         }
+
+        dialog.Show();                  // a shown dialog whose parent is hidden still closes
+        go.transform.parent.gameObject.SetActive(false);
+        Assert.True(TelvelixDialog.CloseLast());
+        Assert.False(go.activeSelf);
+        Assert.DoesNotContain(dialog, TelvelixDialog.All);
+    }
+
+    [GUIAttribute(true)]
+    public class Probe : TelvelixComponent
+    {
+        [GUIAttribute(true, "Arrow")] public GameObject Arrow;
+    }
+
+    /// <summary> Ends after one frame each time it is started; Reset starts it over. </summary>
+    class OneFrame : System.Collections.IEnumerator
+    {
+        public int Runs;
+        bool done;
+        public object Current { get { return null; } }
+        public bool MoveNext() { if (done) return false; done = true; Runs++; return true; }
+        public void Reset() { done = false; }
+    }
+
+    [Fact]
+    public void TelvelixComponentBindsMarkedFieldsGivesItsWorldPositionAndRepeatsADelayedCoroutine()
+    {
+        Host.Reset();
+        GameObject holder = UI("Holder", null, 100, 100);
+        holder.transform.localPosition = new Vector3(100, 50);
+        GameObject go = UI("Probe", holder.transform, 20, 20);
+        go.transform.localPosition = new Vector3(10, 0);
+        GameObject arrow = UI("Arrow", go.transform, 5, 5);
+        Probe probe = go.AddComponent<Probe>();
+        Host.Step(Scene.Frame);
+        Assert.Same(arrow, probe.Arrow);
+        Assert.Equal(new Vector3(110, 50), probe.WorldPosition);
+
+        OneFrame routine = new OneFrame();
+        probe.StartCoroutine(routine, 0f, 3);
+        Scene.Run(0.5f);
+        Assert.Equal(3, routine.Runs);
+    }
+
+    [Fact]
+    public void TelvelixTransformMovesAndTurnsToTheTargetItsHandlersSet()
+    {
+        Host.Reset();
+        TelvelixTransform mover = UI("Mover", null, 20, 20).AddComponent<TelvelixTransform>();
+        mover.OnMoving += (t, e) => { e.Target = new Vector3(0, -30); return e; };
+        mover.OnRotating += (t, e) => { e.Target = new Vector3(0, 0, 90); return e; };
+        Host.Step(Scene.Frame);
+        mover.MoveTo(new Vector3(30, 0), 100000);
+        mover.RotateTo(0, 0, 0, 100000);
+        Assert.Equal(new Vector3(0, -30), mover.transform.localPosition);
+        Assert.Equal(90f, mover.transform.localEulerAngles.z, 3);
     }
 
     [Fact]

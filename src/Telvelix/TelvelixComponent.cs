@@ -122,7 +122,7 @@ namespace Telvelix
             set { this.transform.localEulerAngles = value; }
         }
 
-        public Vector3 WorldPosition { get { return this.transform.TransformPoint(this.LocalPosistion); } }
+        public Vector3 WorldPosition { get { return this.transform.position; } }
 
 
         private void Awake()
@@ -143,14 +143,12 @@ namespace Telvelix
             object[] attrs = t.GetCustomAttributes(typeof(GUIAttribute), true);
             if (attrs.Length > 0 && (attrs[attrs.Length - 1] as GUIAttribute).bind)
             {
-                // Public fields only. The GUIAttribute is read from the field's type, not from the
-                // field itself, and a GameObject is assigned, so the field must accept a
-                // GameObject or SetValue throws.
+                // Public fields only. The GUIAttribute is read from the field itself, and a
+                // GameObject is assigned, so the field must accept a GameObject or SetValue throws.
                 FieldInfo[] fis = t.GetFields();
                 foreach (var fi in fis)
                 {
-                    Type fieldType = fi.FieldType;
-                    object[] fieldAttrs = fieldType.GetCustomAttributes(typeof(GUIAttribute), true);
+                    object[] fieldAttrs = fi.GetCustomAttributes(typeof(GUIAttribute), true);
                     if (fieldAttrs.Length > 0)
                     {
                         GUIAttribute ga = fieldAttrs[fieldAttrs.Length - 1] as GUIAttribute;
@@ -427,7 +425,8 @@ namespace Telvelix
 
         /// <summary>
         /// Waits delay seconds (none if delay ≤ 0), then starts the given enumerator loop times,
-        /// waiting for each to finish; loop ≤ 0 starts nothing.
+        /// waiting for each to finish and resetting it before the next; loop ≤ 0 starts nothing.
+        /// An iterator method's enumerator cannot be reset, so give it loop 1.
         /// </summary>
         public void StartCoroutine(IEnumerator coroutine, object value, float delay, int loop = 1)
         {
@@ -442,6 +441,7 @@ namespace Telvelix
             }
             for (int i = 0; i < dc.loop; i++)
             {
+                if (i > 0) dc.callback.Reset();
                 yield return StartCoroutine(dc.callback);
             }
         }

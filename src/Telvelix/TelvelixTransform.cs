@@ -74,12 +74,11 @@ public class TelvelixTransform : MonoBehaviour {
             arg = handle(this, arg);
         
         if (arg != null) {
-            // The original target is kept and used even when a handler changed arg.Target; only
-            // arg.Speed affects the step.
-            MoveToPossition = target;
+            // The step goes toward the target and speed the handlers left in arg.
+            MoveToPossition = arg.Target;
             // At the default 100 pixels per second and 60 frames per second, the step is about
             // 1.67 units.
-            MoveObject.transform.localPosition = TelvelixMath.MoveTo(MoveObject.transform.localPosition, target, arg.Speed * Time.deltaTime);
+            MoveObject.transform.localPosition = TelvelixMath.MoveTo(MoveObject.transform.localPosition, arg.Target, arg.Speed * Time.deltaTime);
         }
     }
 
@@ -123,9 +122,8 @@ public class TelvelixTransform : MonoBehaviour {
             arg = handle(this, arg);
 
         if (arg != null) {
-            // As with movement, only the handler's speed is applied; the target angles stay the
-            // ones passed in.
-            RotateObject.transform.localRotation = TelvelixMath.RotateTo(RotateObject.transform.localRotation, xDeg, yDeg, zDeg, arg.Speed * Time.deltaTime);
+            // As with movement, the handlers' target angles and speed are applied.
+            RotateObject.transform.localRotation = TelvelixMath.RotateTo(RotateObject.transform.localRotation, arg.Target.x, arg.Target.y, arg.Target.z, arg.Speed * Time.deltaTime);
         }
     }
 

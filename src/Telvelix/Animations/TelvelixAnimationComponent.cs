@@ -53,8 +53,8 @@ namespace Telvelix.Animations
         /// </summary>
         public object currentValue
         {
-            // Reads the current value from the field or property that MemberInfo found. Any other
-            // MemberType gives null.
+            // Reads the current value from the field or property that MemberInfo found, on the
+            // object that owns it. Any other MemberType gives null.
             get
             {
                 switch (MemberType)
@@ -69,14 +69,14 @@ namespace Telvelix.Animations
                         break;
                     case MemberTypes.Field:
                         FieldInfo field = MemberInfo as FieldInfo;
-                        return field.GetValue(gameObject);
+                        return field.GetValue(currentObject);
                     case MemberTypes.Method:
                         break;
                     case MemberTypes.NestedType:
                         break;
                     case MemberTypes.Property:
-                        PropertyInfo property = m_MemberInfo as PropertyInfo;
-                        return property.GetValue(gameObject, null);
+                        PropertyInfo property = MemberInfo as PropertyInfo;
+                        return property.GetValue(currentObject, null);
                     case MemberTypes.TypeInfo:
                         break;
                     default:
@@ -181,20 +181,20 @@ namespace Telvelix.Animations
         /// </summary>
         public IEnumerator Update()
         {
-            if(MemberInfo == null)
+            // Only a Single animation has a member; one that cannot be resolved stops here.
+            if(BatchType == BatchType.Single && MemberInfo == null)
             {
                 TelvelixLog.Error("'" + Enum.GetName(typeof(MemberTypes), MemberType) + " " + MemberName + "' invalidate");
-                yield return null;
+                yield break;
             }
 
             switch (BatchType)
             {
                 case BatchType.Batch:
-                    // Each child's Update result is discarded. Child coroutines only run if
-                    // something iterates them.
+                    // Every child's coroutine is started at once on the app.
                     for (int i = 0; i < childs.Count; i++)
                     {
-                        childs[i].Update();
+                        TelvelixApp.Instance.StartCoroutine(childs[i].Update());
                     }
                     break;
                 case BatchType.Sequence:

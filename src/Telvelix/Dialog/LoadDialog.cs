@@ -19,7 +19,7 @@ namespace Telvelix.Dialog
             {
                 if(LoadingBar != null)
                 {
-                    LoadingBar.fillAmount += value;
+                    LoadingBar.fillAmount = value;
                 }
             }
         }

@@ -69,7 +69,7 @@ namespace Telvelix.Dialog
         public bool IsCreate { get; private set; }
         public bool IsShowing
         {
-            get { return gameObject.activeInHierarchy; }
+            get { return gameObject.activeSelf; }
         }
         public event System.EventHandler OnShown = null;
         public event System.EventHandler OnClosed = null;

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Telvelix;
 using Telvelix.Characters;
@@ -77,10 +79,53 @@ public class ComponentTests
 
             text = LoadText(data);                      // the scene loaded again
             Assert.Equal("Goodbye", text.text);
+
+            TelvelixResource.Managers = ResourceManager.From(SystemLanguage.French, ScreenOrientation.Portrait);
+            Assert.Equal("Au revoir", text.text);       // a new manager refreshes the texts at once
+            text.GetComponent<TelvelixText>().Next();
+            Assert.Equal("Tall title", text.text);      // lang-port for a portrait manager
+            TelvelixResource.Managers = ResourceManager.From(SystemLanguage.English, ScreenOrientation.LandscapeLeft);
+            Assert.Equal("Wide title", text.text);      // a screen value follows a screen change
         }
         finally
         {
+            Screen.orientation = ScreenOrientation.LandscapeLeft;
             Host.ResourcesPath = resources;
+            typeof(TelvelixResource).GetField("m_Managers", Static).SetValue(null, null);
+        }
+    }
+
+    [Fact]
+    public void SavedValuesLoadBackFromTheDataFolderAndItsFilesAndFoldersKeepTheirPaths()
+    {
+        string dataPath = Application.dataPath;
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        string data = Path.Combine(Path.GetTempPath(), "arena-game-tests", Guid.NewGuid().ToString("N"));
+        try
+        {
+            Fresh(data);
+            Application.dataPath = data;
+            ResourceManager values = TelvelixResource.Managers;
+            values.LoadValues("SPEED=1.5", false, true, false);     // a stored value of the language
+            values.Save();
+            values.Load();
+            Assert.Equal("1.5", values.GetString("SPEED"));
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            Assert.Equal(1.5f, values.GetFloat("SPEED"));           // files keep the dot
+            CultureInfo.CurrentCulture = culture;
+
+            string lang = Path.Combine(data, "lang-en");
+            Directory.CreateDirectory(Path.Combine(lang, "old"));
+            File.Copy(Path.Combine(Host.ResourcesPath, "image", "chat_smiles", "smile.png"), Path.Combine(lang, "smile.png"));
+            TelvelixPath[] files = TelvelixPath.FromData("lang-en").GetFiles();
+            Assert.Equal(new[] { Path.Combine(lang, "smile.png"), Path.Combine(lang, "value") }, Array.ConvertAll(files, f => f.Path).OrderBy(f => f));
+            Assert.Equal(new[] { Path.Combine(lang, "old") }, TelvelixPath.FromData("lang-en").GetDirectories());
+            Assert.NotNull(Array.Find(files, f => f.Path.EndsWith(".png")).LoadSprite());
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+            Application.dataPath = dataPath;
             typeof(TelvelixResource).GetField("m_Managers", Static).SetValue(null, null);
         }
     }

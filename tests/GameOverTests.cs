@@ -263,6 +263,29 @@ public class GameOverTests
     }
 
     [Fact]
+    public void AdEventsReachOnlyHandlersStillSubscribedAndAReloadedVideoRewardsOnce()
+    {
+        Scene.Start();
+        Scene.Run(0.2f);                         // the video preloaded at start
+        int closed = 0;
+        EventHandler onClosed = (s, e) => closed++;
+        TelvelixAds.Video.Closed += onClosed;
+        TelvelixAds.Video.Close();
+        TelvelixAds.Video.Closed -= onClosed;   // gone before the queued event runs
+        Host.Step(Scene.Frame);
+        Assert.Equal(0, closed);
+        Assert.DoesNotContain(Host.Exceptions, e => e is NullReferenceException);
+
+        int rewards = 0;
+        TelvelixAds.Video.Rewareded += (s, e) => rewards++;
+        TelvelixAds.Video.Load();                // loaded again after Close
+        Scene.Run(0.2f);
+        TelvelixAds.Video.Show();
+        Scene.Run(MobileAdsPlay + 0.2f);
+        Assert.Equal(1, rewards);
+    }
+
+    [Fact]
     public void MaxTakesEachStatSeparatelyAndNullAsZero()
     {
         Achievement a = new Achievement { Combo = 4, Knockout = 1, Death = 0, GameTime = 30 };

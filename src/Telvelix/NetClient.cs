@@ -27,22 +27,27 @@ namespace Telvelix
             IPAddress = ip;
             Port = port;
 
-            // NetworkTransport.Init must run before AddHost; this static flag is read here but
-            // never set, so the guard does not stop a later instance from calling Init again.
+            // NetworkTransport.Init must run before AddHost; the static flag keeps a later instance
+            // from calling Init again.
             if (!IsInitNetworkTransport) {
                 NetworkTransport.Init(new GlobalConfig() { MaxPacketSize = 1024 });
+                IsInitNetworkTransport = true;
             }
 
             ConnectionConfig cfg = new ConnectionConfig();
             // Kept equal to the global MaxPacketSize of 1024 so that packets on this connection
             // fit the transport limit.
             cfg.PacketSize = 1024;
+            // The receive buffer holds one whole packet.
+            m_BufferSize = cfg.PacketSize;
+            m_Buffer = new byte[m_BufferSize];
             m_ChannelId = cfg.AddChannel(Type);
 
             // The topology allows at most 10 connections on this host.
             HostTopology topo = new HostTopology(cfg, 10);
-            // The host binds the same port number it later connects to on the remote side.
-            m_HostId = NetworkTransport.AddHost(topo, Port);
+            // Port 0 lets the transport pick a free local port; Port is the remote side's, used
+            // by Connect.
+            m_HostId = NetworkTransport.AddHost(topo, 0);
         }
 
         public NetworkError Connect() {
@@ -62,9 +67,10 @@ namespace Telvelix
         public string RecvPoll() {
             int receivedSize = m_BufferSize;
 
-            // Receive polls every host and overwrites the host, connection and channel ids with
-            // those of the event, so later Send calls go wherever the last event came from.
-            NetworkEventType type = NetworkTransport.Receive(out m_HostId, out m_ConnectionId, out m_ChannelId, m_Buffer, m_BufferSize, out receivedSize, out m_LastError);
+            // Receive polls every host; the event's host, connection and channel ids go to locals,
+            // so this client's own ids are kept.
+            int hostId, connectionId, channelId;
+            NetworkEventType type = NetworkTransport.Receive(out hostId, out connectionId, out channelId, m_Buffer, m_BufferSize, out receivedSize, out m_LastError);
             switch (type) {
                 case NetworkEventType.DataEvent:
                     break;
@@ -83,9 +89,10 @@ namespace Telvelix
 
         public string Recv() {
             int receivedSize = m_BufferSize;
-            // Polls only this client's host but still replaces the connection and channel ids with
-            // the event's values.
-            NetworkEventType type = NetworkTransport.ReceiveFromHost(m_HostId, out m_ConnectionId, out m_ChannelId, m_Buffer, BufferSize, out receivedSize, out m_LastError);
+            // Polls only this client's host; the event's connection and channel ids go to locals,
+            // so this client's own ids are kept.
+            int connectionId, channelId;
+            NetworkEventType type = NetworkTransport.ReceiveFromHost(m_HostId, out connectionId, out channelId, m_Buffer, BufferSize, out receivedSize, out m_LastError);
             switch (type) {
                 case NetworkEventType.DataEvent:
                     break;

@@ -27,8 +27,8 @@ namespace Telvelix
         /// <summary> Tạo mới một TelvelixWebRequest [Dạng rút gọn - tự động POST dữ liệu chuẩn: Token - Imei - Package]</summary>
         public TelvelixWebRequest CreateRequest(string path)
         {
-            // Host is joined here, so CreateRequestApi passes a path that already holds Host and
-            // joins it a second time.
+            // Host is joined here; a path that already starts with http, as CreateRequestApi
+            // passes, is taken whole by JoinUrl, so Host is not joined twice.
             path = TelvelixPath.JoinUrl(Host, path);
             if (defParams == null)
             {

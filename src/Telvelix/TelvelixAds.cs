@@ -87,11 +87,11 @@ namespace Telvelix
         {
             if (Closed != null)
             {
-                // The null check runs now, but the handler is read again when the queued delegate
-                // runs.
+                // The handler is read again when the queued delegate runs, so it is checked again
+                // there: a handler removed in between is not called.
                 TelvelixApp.ExecuteOnMainThread(delegate
                 {
-                    Closed(this, new EventArgs());
+                    if (Closed != null) Closed(this, new EventArgs());
                 });
             }
         }
@@ -104,7 +104,7 @@ namespace Telvelix
             {
                 TelvelixApp.ExecuteOnMainThread(delegate
                 {
-                    LoadFailed(this, error);
+                    if (LoadFailed != null) LoadFailed(this, error);
                 });
             }
         }
@@ -116,7 +116,7 @@ namespace Telvelix
             {
                 TelvelixApp.ExecuteOnMainThread(delegate
                 {
-                    Loaded(this, new EventArgs());
+                    if (Loaded != null) Loaded(this, new EventArgs());
                 });
             }
         }
@@ -128,7 +128,7 @@ namespace Telvelix
             {
                 TelvelixApp.ExecuteOnMainThread(delegate
                 {
-                    Rewareded(this, new EventArgs());
+                    if (Rewareded != null) Rewareded(this, new EventArgs());
                 });
             }
         }
@@ -302,6 +302,7 @@ namespace Telvelix
                     m_BannerAdsMobView.Show();
                     IsShowAfterLoaded = false;
                 }
+                Invoke_AdsLoaded();
             }
             private void M_BannerAdsMobView_OnAdFailedToLoad(object sender, AdFailedToLoadEventArgs e)
             {
@@ -320,9 +321,10 @@ namespace Telvelix
             {
                 this.Log("AdmobBanner.OnAdClosed()");
 
-                // IsShowing is not cleared here.
+                // Cleared with IsShowing, so a later Load or Show loads the banner again.
                 IsLoading   = false;
                 IsLoaded    = false;
+                IsShowing   = false;
                 Invoke_AdsClosed();
             }
         }
@@ -402,11 +404,11 @@ namespace Telvelix
                 IsLoaded = true;
                 IsShowing = false;
                 Error = string.Empty;
-                // Show comes before Loaded is raised. Handlers then see IsLoaded as true even
-                // though the ad is already on screen.
+                // Show comes before Loaded is raised, and uses up the loaded ad as a direct Show
+                // does, so handlers then see IsShowing true and IsLoaded false.
                 if (IsShowAfterLoaded)
                 {
-                    m_InterstitialAdmob.Show();
+                    Show();
                     IsShowAfterLoaded = false;
                 }
                 Invoke_AdsLoaded();
@@ -442,8 +444,15 @@ namespace Telvelix
 
             public override void Close()
             {
-                // Only the reference is dropped. The shared SDK instance keeps the handlers
-                // subscribed earlier, so the next Load subscribes again.
+                // The handlers leave the shared SDK instance with the reference, so the next Load
+                // subscribes them once again.
+                if (m_RewardVideoAd != null)
+                {
+                    m_RewardVideoAd.OnAdFailedToLoad    -= OnFailedToLoad;
+                    m_RewardVideoAd.OnAdLoaded          -= OnLoaded;
+                    m_RewardVideoAd.OnAdRewarded        -= OnRewarded;
+                    m_RewardVideoAd.OnAdClosed          -= OnClosed;
+                }
                 m_RewardVideoAd = null;
                 IsLoading = false;
                 IsLoaded = false;

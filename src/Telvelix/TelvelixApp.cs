@@ -185,9 +185,12 @@ namespace Telvelix {
 
         internal override void _Update () {
             // Drains the queue completely, so actions queued by other actions during the drain
-            // still run in this same frame.
+            // still run in this same frame. Other threads enqueue too, so the queue is touched
+            // only under its lock; the action runs outside it.
             while (m_ExecuteCoroutineOnMainThread.Count > 0) {
-                m_ExecuteCoroutineOnMainThread.Dequeue () ();
+                Action action;
+                lock (m_ExecuteCoroutineOnMainThread) { action = m_ExecuteCoroutineOnMainThread.Dequeue (); }
+                action ();
             }
             base._Update ();
         }
@@ -387,8 +390,8 @@ namespace Telvelix {
         /// <param name="action">Action.</param>
         public static void ExecuteOnMainThread (Action action) {
             // Queued actions run on the next _Update of the app instance, in the order they were
-            // queued.
-            m_ExecuteCoroutineOnMainThread.Enqueue (action);
+            // queued. Any thread may call this.
+            lock (m_ExecuteCoroutineOnMainThread) { m_ExecuteCoroutineOnMainThread.Enqueue (action); }
         }
 
         /// <summary>
@@ -396,7 +399,7 @@ namespace Telvelix {
         /// </summary>
         /// <param name="coroutine">Coroutine.</param>
         public static void Start_CoroutinInMainThread (IEnumerator coroutine) {
-            m_ExecuteCoroutineOnMainThread.Enqueue (() => Start_Coroutine (coroutine));
+            ExecuteOnMainThread (() => Start_Coroutine (coroutine));
         }
 
         /// <summary>
@@ -405,7 +408,7 @@ namespace Telvelix {
         /// <param name="coroutine">Coroutine.</param>
         /// <param name="delay">Delay.</param>
         public static void Start_CoroutinInMainThread (IEnumerator coroutine, float delay, int loop = 1) {
-            m_ExecuteCoroutineOnMainThread.Enqueue (() => Start_Coroutine (coroutine, delay, loop));
+            ExecuteOnMainThread (() => Start_Coroutine (coroutine, delay, loop));
         }
 
         /// <summary>
@@ -415,7 +418,7 @@ namespace Telvelix {
         /// <param name="value">Value.</param>
         /// <param name="delay">Delay.</param>
         public static void Start_CoroutinInMainThread (IEnumerator coroutine, object value, float delay, int loop = 1) {
-            m_ExecuteCoroutineOnMainThread.Enqueue (() => Start_Coroutine (coroutine, value, delay, loop));
+            ExecuteOnMainThread (() => Start_Coroutine (coroutine, value, delay, loop));
         }
 
         /// <summary>
@@ -426,7 +429,7 @@ namespace Telvelix {
         public static void InvokeOnMainThread (Delegate d, params object[] args) {
             // Arguments are matched to the delegate's parameters at call time through
             // DynamicInvoke.
-            m_ExecuteCoroutineOnMainThread.Enqueue (() => d.DynamicInvoke (args));
+            ExecuteOnMainThread (() => d.DynamicInvoke (args));
         }
 
         /// <summary>

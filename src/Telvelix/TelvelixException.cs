@@ -18,6 +18,7 @@ public class TelvelixException : Exception {
     /// fallback text.
     /// </summary>
     public TelvelixException(String name, String detail) {
+        Name = name;
         m_Message = TelvelixResource.Managers.GetString(name, detail);
     }
 

@@ -35,8 +35,9 @@ namespace Telvelix
 					UnityEngine.Debug.LogError(msg);
 					break;
 				case TelvelixLogType.Exception:
-					// Expects msg to be an Exception.
-					UnityEngine.Debug.LogException(msg as Exception);
+					// Anything other than an Exception is logged as an error.
+					if (msg is Exception) UnityEngine.Debug.LogException((Exception)msg);
+					else UnityEngine.Debug.LogError(msg);
 					break;
 				case TelvelixLogType.Info:
 					UnityEngine.Debug.Log(msg);

@@ -54,8 +54,8 @@ namespace Telvelix
 		}
 
 		/// <summary>
-		/// Each element must be non-null. The result always starts with "/". Example: ("a", "/b")
-		/// gives "/a/b".
+		/// Each element must be non-null. The result always starts with the separator. Example:
+		/// ("/", "a", "/b") gives "/a/b".
 		/// </summary>
 		public static string JoinPath(string separator, params string[] paths)
 		{
@@ -66,10 +66,10 @@ namespace Telvelix
 				for (int i = 0; i < paths.Length; i++)
 				{
 					string path = paths[i];
-					if (path.StartsWith("/"))
-						path = path.Substring(1);
+					if (path.StartsWith(separator))
+						path = path.Substring(separator.Length);
 
-					result += result.EndsWith("/") ? path : "/" + path;
+					result += result.EndsWith(separator) ? path : separator + path;
 				}
 			}
 			
@@ -173,6 +173,8 @@ namespace Telvelix
 				{
 					var p = this.GetEditablePath();
 					b = File.Exists(p) ? File.ReadAllBytes(p) : null;
+					if (b == null)
+						return def;
 				}
 				else
 				{
@@ -230,7 +232,7 @@ namespace Telvelix
 				{
 					if (Application.isEditor)
 					{
-						return File.ReadAllBytes(this.GetEditablePath());
+						return File.Exists(this.GetEditablePath()) ? File.ReadAllBytes(this.GetEditablePath()) : def;
 					}
 					return def;
 				}
@@ -269,6 +271,12 @@ namespace Telvelix
 
 		public string LoadText(string def = "")
 		{
+			// Only Resources hold TextAssets; any other file is read as text from its bytes.
+			if (!IsResource)
+			{
+				byte[] b = LoadBytes(null);
+				return b != null ? new StreamReader(new MemoryStream(b), true).ReadToEnd() : def;
+			}
 			TextAsset o = this.Load<TextAsset>(null);
 			return o != null ? o.text : def;
 		}
@@ -300,7 +308,9 @@ namespace Telvelix
 
 		public Texture2D LoadTexture2D(Texture2D def = null)
 		{
-			Texture2D o = this.Load<Texture2D>(null);
+			// Image files are decoded by the overload below, whose cache rule always reads here.
+			bool t = true;
+			Texture2D o = IsResource ? this.Load<Texture2D>(null) : LoadTexture2D(long.MaxValue, ref t);
 
 			return o != null ? o : def;
 		}
@@ -390,7 +400,7 @@ namespace Telvelix
 
 				if (Application.isEditor)
 				{
-					return File.Exists(path);
+					return File.Exists(this.GetEditablePath());
 				}
 
 				// running with ASSETs
@@ -422,11 +432,9 @@ namespace Telvelix
 					TelvelixPath[] rfiles = new TelvelixPath[files.Length];
 					for (int i = 0; i < files.Length; i++)
 					{
-						// Removing the directory prefix leaves a relative path that keeps its
-						// leading separator. Each child keeps this path's mode.
-						rfiles[i] = new TelvelixPath(files[i].Replace(path, string.Empty), 
-						                        this.IsAsset, 
-						                        this.IsResource);
+						// Removing the directory prefix leaves the name with its leading separator;
+						// Clone adds it to this path and keeps this path's mode.
+						rfiles[i] = this.Clone(files[i].Replace(path, string.Empty));
 					}
 					return rfiles;
 				}
@@ -451,8 +459,9 @@ namespace Telvelix
 					TelvelixPath[] rfiles = new TelvelixPath[folders.Length];
 					for (int i = 0; i < folders.Length; i++)
 					{
-						rfiles[i] = new TelvelixPath(folders[i].Replace(path, string.Empty), this.IsAsset, this.IsResource);
+						rfiles[i] = this.Clone(folders[i].Replace(path, string.Empty));
 					}
+					return Array.ConvertAll(rfiles, f => f.Path);
 				}
 			}
 			catch (Exception e)
@@ -475,6 +484,7 @@ namespace Telvelix
 				if (!string.IsNullOrEmpty(path))
 				{
 					TelvelixLog.Write("Write " + path);
+					Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
 					File.WriteAllText(path, content);
 					return true;
 				}

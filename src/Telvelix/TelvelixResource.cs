@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 using UnityEngine.Events;
@@ -55,6 +56,10 @@ namespace Telvelix
                     // directly, so it must already exist when the setter runs.
                     var isLocalChanged = !m_Managers.Local.Equals(value.Local);
                     var isSreenChanged = m_Managers.ScreenOrientation != value.ScreenOrientation;
+                    // Registered components move to the new manager, so they refresh now and on
+                    // later changes.
+                    value.Components.AddRange(m_Managers.Components);
+                    m_Managers.Components.Clear();
                     m_Managers = value;
 
                     // Only components whose selected value depends on language or screen are
@@ -509,16 +514,18 @@ namespace Telvelix
                 }
             }
         }
+        private ScreenOrientation m_ScreenOrientation;
         public ScreenOrientation ScreenOrientation
         {
             get
             {
-                // Read from actual screen size rather than Screen.orientation, so it reflects the
-                // real shape even when rotation is automatic.
-                return Screen.width > Screen.height ? ScreenOrientation.LandscapeLeft : ScreenOrientation.Portrait;
+                // The orientation this manager was made for; NameOf reads the actual screen size
+                // for AutoRotation or Unknown.
+                return m_ScreenOrientation;
             }
             private set
             {
+                m_ScreenOrientation = value;
                 // Only writes when different to avoid needless orientation requests.
                 if (Screen.orientation != value)
                 {
@@ -745,7 +752,7 @@ namespace Telvelix
         {
             try
             {
-                return float.Parse(GetString(name, def.ToString()));
+                return float.Parse(GetString(name, def.ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture);
             }
             catch { }
             return def;
@@ -755,7 +762,7 @@ namespace Telvelix
         {
             try
             {
-                return Double.Parse(GetString(name, def.ToString()));
+                return Double.Parse(GetString(name, def.ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture);
             }
             catch { }
             return def;
@@ -832,7 +839,7 @@ namespace Telvelix
             {
                 try
                 {
-                    result[i] = Single.Parse(r[i]);
+                    result[i] = Single.Parse(r[i], CultureInfo.InvariantCulture);
                 }
                 catch (Exception)
                 {
@@ -877,7 +884,7 @@ namespace Telvelix
             {
                 try
                 {
-                    result[i] = Double.Parse(r[i]);
+                    result[i] = Double.Parse(r[i], CultureInfo.InvariantCulture);
                 }
                 catch (Exception)
                 {
@@ -1068,27 +1075,30 @@ namespace Telvelix
             }
 
             // In the editor values go to the Resources folder; at runtime they go to the data
-            // folder, since Resources is read-only in a build.
-            var pth = UnityEngine.Application.isEditor ? TelvelixPath.FromAssetResources(TelvelixResource.RES_LANG) : TelvelixPath.FromData(TelvelixResource.RES_LANG);
+            // folder, since Resources is read-only in a build. Each goes to the folder and name
+            // that PathOf gives Load, e.g. "lang-sys-en/value.txt" or, stored, "lang-en/value".
+            var pth = UnityEngine.Application.isEditor ? TelvelixPath.FromAssetResources(String.Empty) : TelvelixPath.FromData(String.Empty);
+            var lang = TelvelixResource.RES_LANG;
+            var value = "/value" + (UnityEngine.Application.isEditor ? TelvelixResource.RES_VALUE_EXTENSION : String.Empty);
 
             //editor save sys, screen is {name of port and land}
             if (UnityEngine.Application.isEditor)
             {
                 if (resSysLocalScreen.Length > 0)
                 {
-                    pth.Clone("value-sys-" + cc + "-" + ScreenOrientationName + TelvelixResource.RES_VALUE_EXTENSION).Write(resSysLocalScreen.ToString());
+                    pth.Clone(lang + "-sys-" + cc + "-" + ScreenOrientationName + value).Write(resSysLocalScreen.ToString());
                 }
                 if (resSysLocal.Length > 0)
                 {
-                    pth.Clone("value-sys-" + cc + TelvelixResource.RES_VALUE_EXTENSION).Write(resSysLocal.ToString());
+                    pth.Clone(lang + "-sys-" + cc + value).Write(resSysLocal.ToString());
                 }
                 if (resSysScreen.Length > 0)
                 {
-                    pth.Clone("value-sys-" + ScreenOrientationName + TelvelixResource.RES_VALUE_EXTENSION).Write(resSysScreen.ToString());
+                    pth.Clone(lang + "-sys-" + ScreenOrientationName + value).Write(resSysScreen.ToString());
                 }
                 if (resSys.Length > 0)
                 {
-                    pth.Clone("value-sys" + TelvelixResource.RES_VALUE_EXTENSION).Write(resSys.ToString());
+                    pth.Clone(lang + "-sys" + value).Write(resSys.ToString());
                 }
 
             }
@@ -1097,19 +1107,19 @@ namespace Telvelix
             // an empty bucket leaves an existing file untouched.
             if (resLocalScreen.Length > 0)
             {
-                pth.Clone("value-" + cc + "-" + ScreenOrientationName + TelvelixResource.RES_VALUE_EXTENSION).Write(resLocalScreen.ToString());
+                pth.Clone(lang + "-" + cc + "-" + ScreenOrientationName + value).Write(resLocalScreen.ToString());
             }
             if (resLocal.Length > 0)
             {
-                pth.Clone("value-" + cc + TelvelixResource.RES_VALUE_EXTENSION).Write(resLocal.ToString());
+                pth.Clone(lang + "-" + cc + value).Write(resLocal.ToString());
             }
             if (resScreen.Length > 0)
             {
-                pth.Clone("value-" + ScreenOrientationName + TelvelixResource.RES_VALUE_EXTENSION).Write(resScreen.ToString());
+                pth.Clone(lang + "-" + ScreenOrientationName + value).Write(resScreen.ToString());
             }
             if (res.Length > 0)
             {
-                pth.Clone("value" + TelvelixResource.RES_VALUE_EXTENSION).Write(res.ToString());
+                pth.Clone(lang + value).Write(res.ToString());
             }
         }
         #endregion

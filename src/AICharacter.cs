@@ -15,10 +15,14 @@ public class AICharacter : TelvelixAI
 	/// </summary>
 	private static int[] MAX_MAIN_COUNT ;
 	/// <summary>
-	/// Shared count of AI currently chasing the main character, raised on pursue and lowered on
-	/// giving up.
+	/// Shared count of AI currently chasing the main character, raised on pursue and lowered when
+	/// the chase ends, however it ends.
 	/// </summary>
 	static int purseMainCount=0;
+	/// <summary>
+	/// Whether this AI is counted in purseMainCount.
+	/// </summary>
+	bool purseMain;
 	protected override void onStart ()
 	{
 		base.onStart ();
@@ -44,6 +48,13 @@ public class AICharacter : TelvelixAI
 			MAX_MAIN_COUNT [4] = 3;
 		}
 		Character mc = Game.Instance ? Game.Instance.MainCharacter : null;
+		// Keeps this AI's slot in step with its chase on the main character, whichever way the chase
+		// started or ended (given up, another target, knocked out).
+		bool pursing = mc && State == AIState.Pursue && TargetEnemy == mc && !Character.IsDeath;
+		if (pursing != purseMain) {
+			purseMain = pursing;
+			purseMainCount += pursing ? 1 : -1;
+		}
 		// Any of these skips the check this frame, including cooldowns under one second and the
 		// chase limit for the main character's level.
 		if (mc == null 
@@ -54,7 +65,7 @@ public class AICharacter : TelvelixAI
 		    || Character.State == TelvelixCharacterState.Attacking
 		    || LastStateChangeTimeDelta < 1
 		    || Character.LastAttackTimeDelta < 1
-		    || purseMainCount > MAX_MAIN_COUNT[(int)mc.Level-1]
+		    || purseMainCount >= MAX_MAIN_COUNT[(int)mc.Level-1]
 		   ) {
 			return;
 		}
@@ -63,6 +74,7 @@ public class AICharacter : TelvelixAI
 		if(State == AIState.Pursue && TargetEnemy == mc && LastStateChangeTimeDelta>5){
 			RandomPostion ();
 			State = AIState.Walk;
+			purseMain = false;
 			purseMainCount--;
 			return;
 		}
@@ -71,8 +83,9 @@ public class AICharacter : TelvelixAI
 		if (dis <= RoundOfAttack) {
 			RandomPostion ();
 			Character.Attack (mc); 
-		} else if (CanPursue && dis <= RoundOfPurse) {
+		} else if (CanPursue && dis <= RoundOfPurse && !purseMain) {
 			Pursue (mc);
+			purseMain = true;
 			purseMainCount++;
 		} 
 	}

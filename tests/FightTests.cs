@@ -224,6 +224,7 @@ public class FightTests
             pursued |= chaser.AI.State == AIState.Pursue && chaser.AI.TargetEnemy == main;
         }
         Assert.True(pursued);
+        Assert.Equal(1, ChaseCount());
         Assert.Equal(main.Heart.Max - 50, main.Heart.Value);
         Assert.NotEqual(new Vector3(600, 500), walker.transform.localPosition);
 
@@ -232,6 +233,7 @@ public class FightTests
         Assert.True(chaser.KnockoutAnimator.gameObject.activeSelf);
         Scene.Run(Animator.ClipLength);
         Assert.False(chaser.gameObject.activeSelf);
+        Assert.Equal(0, ChaseCount());   // a knocked-out chaser frees its slot
         Scene.Run(chaser.deathDelaySecond - 0.2f);
         Assert.False(chaser.gameObject.activeSelf);
         for (int frame = 0; frame < 12 && !chaser.gameObject.activeSelf; frame++) Host.Step(Scene.Frame);
@@ -336,6 +338,11 @@ public class FightTests
         float shown = 0;
         for (; shown < 6 && botSmile.gameObject.activeSelf; shown += Scene.Frame) Host.Step(Scene.Frame);
         Assert.InRange(shown, 4.9f, 5.1f);
+    }
+
+    static int ChaseCount()
+    {
+        return (int)typeof(AICharacter).GetField("purseMainCount", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
     }
 
     static string RichTextPlain(string s)

@@ -127,8 +127,8 @@ public abstract class ShopCard : TelvelixComponent
     #region WatchAdsButton
 
     /// <summary>
-    /// Shows the loading dialog until the video closes or fails to load. The reward arrives
-    /// separately through Rewareded.
+    /// Shows the loading dialog until the video closes or fails to load, which also ends this
+    /// card's watch: its handlers are removed. The reward arrives separately through Rewareded.
     /// </summary>
     public void WatchAds()
     {
@@ -156,11 +156,14 @@ public abstract class ShopCard : TelvelixComponent
     void WatchGameOverAds_Closed(object sender, EventArgs args)
     {
         SetActive(Game.Instance.dlgLoading, false);
+        TelvelixAds.Video.Closed -= WatchGameOverAds_Closed;
+        TelvelixAds.Video.LoadFailed -= WatchGameOverAds_LoadFailed;
+        TelvelixAds.Video.Rewareded -= OnAdsVideoRewarded;
     }
 
     void WatchGameOverAds_LoadFailed(object sender, string msg)
     {
-        SetActive(Game.Instance.dlgLoading, false);
+        WatchGameOverAds_Closed(sender, EventArgs.Empty);
     }
 
     #endregion

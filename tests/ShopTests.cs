@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using GoogleMobileAds.Api;
 using Telvelix;
 using Telvelix.Dialog;
@@ -58,6 +59,13 @@ public class ShopTests
         Host.SetMouse(Vector3.zero, false);
         Assert.False(cards[1].IsInfoShowing);
 
+        // A video closed before its reward credits nothing, then or with the next reward.
+        MobileAds.AdPlaySeconds = 1000;
+        Tap(cards[1], "Buy");
+        MobileAds.AdPlaySeconds = 1;
+        ((EventHandler<EventArgs>)typeof(RewardBasedVideoAd).GetField("OnAdClosed", BindingFlags.Instance | BindingFlags.NonPublic)
+            .GetValue(RewardBasedVideoAd.Instance))(RewardBasedVideoAd.Instance, EventArgs.Empty);
+        Scene.Run(TelvelixAds.Video.ReloadSecond + 0.2f);
         WatchAd(cards[1]);
         Assert.Equal("1/2", cards[1].watchAdsInfo.text);
         game = Scene.Restart();
@@ -112,6 +120,7 @@ public class ShopTests
         Assert.Equal("EQUIPPED", skills[1].buyText.text);
         Assert.True(skills[0].buyButton.gameObject.activeSelf);
         Scene.Tap("Canvas/Dialogs/ShopSkill/Close");
+        Assert.Equal(TelvelixAppState.Pausing, game.State);   // opened in the paused character shop: stays paused
         Assert.Equal("Boxer double hand", chars[0].SkillImage_1.sprite.name);
         Assert.Equal("Boxer big hand", chars[0].SkillImage_2.sprite.name);
         Assert.Equal("Boxer double hand", Sprite("Canvas/Action/Skill1/Image"));

@@ -17,6 +17,10 @@ public class ShopSkillDialog : TelvelixDialog
 	public CharacterCard charCard{get;private set;}
 	public int SkillIndex{get;private set;}
 	public SkillCard SelectedCard{get;set;}
+	/// <summary>
+	/// Whether opening paused a running game, so that closing resumes it.
+	/// </summary>
+	bool resumeOnClose;
 
 	protected override void OnCreate ()
 	{
@@ -38,6 +42,7 @@ public class ShopSkillDialog : TelvelixDialog
 		{
 			return;
 		}
+		resumeOnClose = Game.Instance.State == TelvelixAppState.Running;
 		Game.Instance.Pause();
 
 
@@ -86,6 +91,10 @@ public class ShopSkillDialog : TelvelixDialog
 		{
 			// Redraws the main character so a skill chosen here shows up at once.
 			Game.Instance.MainCharacter.showCharacterClass();
+			if(resumeOnClose)
+			{
+				Game.Instance.Resume();
+			}
 		}
 	}
 }

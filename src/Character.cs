@@ -487,7 +487,7 @@ public class Character : TelvelixCharacter
     {
 
         // Full-screen ads show at most once every 120 seconds. If no ad is loaded yet a loading
-        // dialog covers the wait and the load events close it.
+        // dialog covers the wait and the first load event closes it and unsubscribes both.
         if ((Time.realtimeSinceStartup - LastFullScreenAdsShowTime) > 120)
         {
             if (!TelvelixAds.FullScreen.IsLoaded)
@@ -505,10 +505,12 @@ public class Character : TelvelixCharacter
     void OnFullScreen_Loaded(System.Object sender, EventArgs e)
     {
         Game.Instance.dlgLoading.SetActive(false);
+        TelvelixAds.FullScreen.Loaded -= OnFullScreen_Loaded;
+        TelvelixAds.FullScreen.LoadFailed -= OnFullScreen_LoadFailed;
     }
     void OnFullScreen_LoadFailed(System.Object sender, string e)
     {
-        Game.Instance.dlgLoading.SetActive(false);
+        OnFullScreen_Loaded(sender, EventArgs.Empty);
     }
     public void onKnockOutAnimatorCompleted()
     {
@@ -824,7 +826,7 @@ public class Character : TelvelixCharacter
                         break;
                 }
             }
-            Vector3 p = Vector3.Lerp(start, end, time);
+            Vector3 p = Vector3.Lerp(start, end, time / 0.5f);
             LeftHandImage.gameObject.transform.localPosition = characterClass.HandLeftPositon+p;
             RightHandImage.gameObject.transform.localPosition = characterClass.HandRightPositon + p;
             yield return new WaitForSeconds(fps);

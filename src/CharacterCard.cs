@@ -91,8 +91,8 @@ public class CharacterCard : ShopCard
 		// Skills can only be changed for characters that are unlocked.
 		if(ItemInfo.IsUnlocked && Game.Instance && Game.Instance.dlgShop_Skill)
 		{
-			// This subscribes again on every click and nothing here removes it, so each earlier
-			// card keeps refreshing when the dialog closes.
+			// The handler removes itself, so only the card that opened the dialog refreshes when it
+			// closes.
 			Game.Instance.dlgShop_Skill.OnClosed += ShopSkillDialog_Closed;
 			Game.Instance.dlgShop_Skill.Show(this, index);
 		}
@@ -100,6 +100,7 @@ public class CharacterCard : ShopCard
 
 	void ShopSkillDialog_Closed (object sender, EventArgs e)
 	{
+		Game.Instance.dlgShop_Skill.OnClosed -= ShopSkillDialog_Closed;
 		showCharacterSkill();
 	}
 }

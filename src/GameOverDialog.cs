@@ -69,8 +69,11 @@ public class GameOverDialog : ModelDialog
 	public void WatchGameOverAds()
 	{
 		TelvelixComponent.SetActive(Game.Instance.dlgLoading, true); 
-		// Handlers are added on every tap and removed only in OnClose, so tapping twice before
-		// closing adds a second copy of each.
+		// Handlers are removed before they are added, so tapping again before closing (after a
+		// video closed without a reward) keeps one copy of each; OnClose removes them.
+		TelvelixAds.Video.LoadFailed -= WatchGameOverAds_LoadFailed;
+		TelvelixAds.Video.Closed -= WatchGameOverAds_Closed;
+		TelvelixAds.Video.Rewareded -= WatchGameOverAds_Rewareded;
 		TelvelixAds.Video.LoadFailed += WatchGameOverAds_LoadFailed;
 		TelvelixAds.Video.Closed += WatchGameOverAds_Closed;
 		TelvelixAds.Video.Rewareded += WatchGameOverAds_Rewareded;
